@@ -87,7 +87,7 @@ namespace Sony.SDScanUtility
 
         private void ParamCheck()
         {
-           if ((Vesion < MediaScanUtilityService.MediaScanUtilityServiceVersion) && (Vesion > MediaScanUtilityService.MediaScanUtilityServiceVersion))
+           if ((Vesion < DriveCheckCommandInfo.SupportMinVersion) && (Vesion > DriveCheckCommandInfo.SupportMaxVersion))
             {
                 throw new ArgumentException();
             }

@@ -107,7 +107,7 @@ namespace Sony.SDScanUtility
         {
 
             byte NvmDeviceNumber = NvmPassThroughWrapper.OpenDrive(letter, true);
-            if (NvmDeviceNumber == NvmPassThroughWrapper.DeviceNumber_NonAssigned)
+            if (NvmDeviceNumber == NvmPassThroughWrapper.INVALID_DRIVE_ID)
             {
                 return (ulong)NvmeCommandType.OpenDrive;
             }

@@ -128,6 +128,24 @@ namespace Sony.SDScanUtility
 
         public const int NotSupportValue = 0xFF;
 
+        public const string MboxName = ServiceConfig.MutexName;
+        public const string MemoryMappedFileName = ServiceConfig.MappedFileName;
+        public const int MemoryMappedFileSize = MemoryMappedFileConfig.DataAreaTotalSize;
+
+        /// <summary>
+        /// Indexes into DataAreaList, the same as the CommandBase DataArea constants.
+        /// </summary>
+        public const int MboxDataArea_CommandParam1 = CommandBase.DataAreaCmdPram;
+        public const int MboxDataArea_ResultOffset = CommandBase.DataAreaResultCode;
+        public const int MboxDataArea_IDDataOffset = CommandBase.DataAreaResultData;
+        public const int MboxDataArea_SMARTDataOffset = CommandBase.DataAreaResultDataSub;
+
+        /// <summary>
+        /// Fills the result area on failure; it must not be 0, since the GUI waits for the result
+        /// area to stop being all zero.
+        /// </summary>
+        public const byte MboxData_Result_NG = NotSupportValue;
+
         /// <summary>
         /// The five areas are indexed by the CommandBase DataArea constants; each is 4096 bytes at
         /// the offset given in MemoryMappedFileConfig.

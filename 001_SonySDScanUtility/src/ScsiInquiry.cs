@@ -104,7 +104,7 @@ namespace Sony.SDScanUtility
             Int32 win32LastError = 0;
 
             byte ScsiDeviceNumber = NvmPassThroughWrapper.OpenDrive(letter, true);    
-            if(ScsiDeviceNumber == NvmPassThroughWrapper.DeviceNumber_NonAssigned)
+            if(ScsiDeviceNumber == NvmPassThroughWrapper.INVALID_DRIVE_ID)
             {
                 throw new SystemAPIException(ErrorReason.ScsiCanNotOpenDrive, win32LastError);
             }

@@ -397,7 +397,7 @@ DownloadStringCompletedEventArgs e)
             // Layout 0x00SSDDDD: status in bits 16-23, detail in the low 16 bits. Status 3 with
             // detail 0x0102 gives 0x00030102.
             return unchecked((((UInt32)this.Status & 0x000000ff) << 16) + (
-    this.StatusDetail & 0x0000ff00) + (this.StatusDetail & 0x000000ff));
+    this.StatusDetail & 0x0000ff00u) + (this.StatusDetail & 0x000000ffu));
         }
     }
     #endregion

@@ -575,7 +575,7 @@ namespace Sony.SDScanUtility
             {
                 // SCSI Inqiry コマンドを呼び出す
                 MediaInformationData data = new MediaInformationData();
-                if (ServiceIF.Instance.GetScsiInquiry(driveName, data, 10, this.IsCancelForDrive, sender) != ErrorCode.Success)
+                if (ServiceIF.Instance.GetScsiInquiry(driveName, data, 10, this.IsCancelForDrive, sender) != ServiceIF.SendCmdStutus.OK)
                 {
                     //ServiceIFクラスで既に例外を補足しているはず
                     TraceLib.Error("Command sennding error.");
@@ -640,7 +640,7 @@ namespace Sony.SDScanUtility
                     MediaInformationData data = new MediaInformationData();
                     var retvalMedia = flagNvme ? ServiceIF.Instance.GetNVMeInformation(driveName, data, 10, this.IsCancelForDrive, sender)
                                                : ServiceIF.Instance.GetMediaInformation(driveName, data, 10, this.IsCancelForDrive, sender);
-                    if (retvalMedia != ErrorCode.Success)
+                    if (retvalMedia != ServiceIF.SendCmdStutus.OK)
                     {
                         //ServiceIFクラスで既に例外を補足しているはず
                         TraceLib.Error("Command sennding error.");
@@ -655,7 +655,7 @@ namespace Sony.SDScanUtility
                             // used.
                             if (flagNvme)
                             {
-                                if (ServiceIF.Instance.GetMediaInformation(driveName, data, 10, this.IsCancelForDrive, sender) != ErrorCode.Success)
+                                if (ServiceIF.Instance.GetMediaInformation(driveName, data, 10, this.IsCancelForDrive, sender) != ServiceIF.SendCmdStutus.OK)
                                 {
                                     //ServiceIFクラスで既に例外を補足しているはず
                                     TraceLib.Error("Command sennding error.");

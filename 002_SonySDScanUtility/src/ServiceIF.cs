@@ -49,6 +49,8 @@ namespace Sony.SDScanUtility
         //---------------------------------------------------
         /// <summary>ドライブチェックのコマンドNo 基準値</summary>
         private const int CmdNo_DriveCheck = 128;
+        /// <summary>Win32 ERROR_NOT_READY: the service passes it on from a read of a reader with no card</summary>
+        public const uint ERROR_NOT_READY = 21;
         //---------------------------------------------------
         // 変数
         //---------------------------------------------------
@@ -182,14 +184,14 @@ namespace Sony.SDScanUtility
             switch( reason )
             {
                 case ErrorReason.Success: return CmdStatus.OK;
-                case ErrorReason.CreateFileVolume: return CmdStatus.CreateFileV;
-                case ErrorReason.CreateFilePhysicalDrive: return CmdStatus.CreateFileP;
-                case ErrorReason.CloseHandleVolume: return CmdStatus.CloseHandleV;
-                case ErrorReason.CloseHandlePhysicalDrive: return CmdStatus.CloseHandleP;
-                case ErrorReason.DeviceIoControlFsctlLockVolumeV: return CmdStatus.DeviceIoControl_FSCTL_LOCK_VOLUME_V;
-                case ErrorReason.DeviceIoControlFsctlUnlockVolumeV: return CmdStatus.DeviceIoControl_FSCTL_UNLOCK_VOLUME_V;
-                case ErrorReason.DeviceIoControlIoctlVolumeGetVolumeDiskExtents1: return CmdStatus.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_1;
-                case ErrorReason.DeviceIoControlIoctlVolumeGetVolumeDiskExtents2: return CmdStatus.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_2;
+                case ErrorReason.CreateFileV: return CmdStatus.CreateFileV;
+                case ErrorReason.CreateFileP: return CmdStatus.CreateFileP;
+                case ErrorReason.CloseHandleV: return CmdStatus.CloseHandleV;
+                case ErrorReason.CloseHandleP: return CmdStatus.CloseHandleP;
+                case ErrorReason.DeviceIoControl_FSCTL_LOCK_VOLUME_V: return CmdStatus.DeviceIoControl_FSCTL_LOCK_VOLUME_V;
+                case ErrorReason.DeviceIoControl_FSCTL_UNLOCK_VOLUME_V: return CmdStatus.DeviceIoControl_FSCTL_UNLOCK_VOLUME_V;
+                case ErrorReason.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_1: return CmdStatus.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_1;
+                case ErrorReason.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_2: return CmdStatus.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_2;
                 case ErrorReason.ReadFile: return CmdStatus.ReadFile;
                 case ErrorReason.WriteFile: return CmdStatus.WriteFile;
                 case ErrorReason.SetFilePointerEx: return CmdStatus.SetFilePointerEx;
@@ -371,15 +373,15 @@ namespace Sony.SDScanUtility
 
             // データ
             // ■ライフ情報 1
-            dataSFG.LifeInformation1 = buffer3[DriveCheckInfo.CommandInfo.Data3OffsetLifeInformation1];
+            dataSFG.LifeInformation1 = buffer3[ReadNVMeCommandInfo.Data5OffsetLifeInformation1];
             // ■ライフ情報 2(Byte単位)
-            dataSFG.LifeInformation2 = buffer3[DriveCheckInfo.CommandInfo.Data3OffsetLifeInformation2];
+            dataSFG.LifeInformation2 = buffer3[ReadNVMeCommandInfo.Data5OffsetLifeInformation2];
             // 交替ブロック率
-            dataSFG.SpareBlockRate = buffer3[DriveCheckInfo.CommandInfo.Data3OffsetSpareBlockRate];
+            dataSFG.SpareBlockRate = buffer3[ReadNVMeCommandInfo.Data5OffsetSpareBlockRate];
             // The MSB and LSB come from separate offsets; for example 0x10 and 0x4F give 0x104F.
             dataSFG.SubsystemVendorID = (UInt16)(((buffer2[DriveCheckInfo.CommandInfo.Data2OffsetMsbSubsystemVendorID]) << 8) | buffer2[DriveCheckInfo.CommandInfo.Data2OffsetLsbSubsystemVendorID]);
             // Only trailing NULs are removed; padding spaces are kept.
-            dataSFG.ProductName = System.Text.Encoding.ASCII.GetString(buffer2, (int)DriveCheckInfo.CommandInfo.Data2OffsetProductName, (int)DriveCheckInfo.CommandInfo.Data2SizeProductName).TrimEnd('\0');
+            dataSFG.ProductName = System.Text.Encoding.ASCII.GetString(buffer2, (int)ReadNVMeCommandInfo.Data4OffsetProductName, (int)ReadNVMeCommandInfo.Data4SizeProductName).TrimEnd('\0');
 
             // 送信バッファ
             ((MediaInformationData)o1).Data = dataSFG;

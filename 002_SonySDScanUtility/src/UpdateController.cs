@@ -704,7 +704,7 @@ MultilingualResource.MultilingualResource.ManualUpdate_NotFound,
         /// Menu->Help->Updateから呼ばれて、デフォルトブラウザでURIを開く
         /// </summary>
         /// <param name="uri"></param>
-        private void OpenURI(string uri)
+        internal void OpenURI(string uri)
         {
             try
             {

@@ -1,4 +1,9 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Sony.SDScanUtility;
 using Sony.SDScanUtility.Config;
 using Xunit;
 
@@ -11,21 +16,79 @@ namespace GuiTests
     /// </summary>
     public static class Settings
     {
+        public static string Path
+        {
+            get { return SettingConfig.GetSettingFilePath(); }
+        }
+
         public static void Write(bool popup, bool autoUpdate, string serverName = null)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(SettingConfig.GetSettingFilePath()));
-            File.WriteAllText(SettingConfig.GetSettingFilePath(),
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Path));
+            File.WriteAllText(Path,
                 "<root><version>2</version><data><user><popup>" + (popup ? "true" : "false") + "</popup><autoupdate>" + (autoUpdate ? "true" : "false") + "</autoupdate></user>"
                 + "<update>" + (serverName == null ? "" : "<servername>" + serverName + "</servername>") + "<timeout>60000</timeout><retry>3</retry><interval>30000</interval></update></data></root>");
         }
     }
 
-    /// <summary>
-    /// One program per test process: its parts are singletons.
-    /// </summary>
     [CollectionDefinition(App.Name)]
-    public class App : ICollectionFixture<App>
+    public class AppCollection : ICollectionFixture<App>
+    {
+    }
+
+    /// <summary>
+    /// The program as README starts it, in this process (its parts are singletons): the hidden
+    /// form on a UI thread of its own, with no settings file at start.
+    /// </summary>
+    public class App : IDisposable
     {
         public const string Name = "App";
+
+        private readonly string SavedSettings;
+        private readonly Thread UiThread;
+
+        public App()
+        {
+            SavedSettings = File.Exists(Settings.Path) ? File.ReadAllText(Settings.Path) : null;
+            File.Delete(Settings.Path);
+
+            UiThread = new Thread(() => Application.Run(new HideForm()));
+            UiThread.SetApartmentState(ApartmentState.STA);
+            UiThread.Start();
+            WaitFor(() => HideFormController.Instance.HideFormInstance != null && BackgroundThreadController.Instance.ServiceRunning && !MediaInformationUtil.Instance.BackgroundRunning);
+            SettingsCreatedAtStart = File.Exists(Settings.Path) && SettingUtil.CurrentSetting != null;
+        }
+
+        /// <summary>
+        /// Whether the start created and loaded the settings file.
+        /// </summary>
+        public bool SettingsCreatedAtStart { get; private set; }
+
+        public static void WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed.TotalSeconds > seconds)
+                {
+                    throw new TimeoutException();
+                }
+                Thread.Sleep(100);
+            }
+        }
+
+        public static void OnUiThread(Action action)
+        {
+            HideFormController.Instance.HideFormInstance.Invoke(action);
+        }
+
+        public void Dispose()
+        {
+            OnUiThread(Application.Exit);
+            UiThread.Join(10000);
+            if (SavedSettings != null)
+            {
+                File.WriteAllText(Settings.Path, SavedSettings);
+            }
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Sony.SDScanUtility;
-using Sony.SDScanUtility.Config;
 using Xunit;
 
 namespace GuiTests
@@ -8,6 +9,19 @@ namespace GuiTests
     [Collection(App.Name)]
     public class SettingTests
     {
+        private readonly App App;
+
+        public SettingTests(App app)
+        {
+            App = app;
+        }
+
+        [Fact]
+        public void StartCreatesAndLoadsTheSettingsFile()
+        {
+            Assert.True(App.SettingsCreatedAtStart);
+        }
+
         [Fact]
         public void LoadReadsTheUserFile()
         {
@@ -21,12 +35,30 @@ namespace GuiTests
         [Fact]
         public void BrokenFileFailsToLoadAndIsRecreatedWhenForced()
         {
-            File.WriteAllText(SettingConfig.GetSettingFilePath(), "<root><version>3</version></root>");
+            File.WriteAllText(Settings.Path, "<root><version>3</version></root>");
 
             Assert.False(SettingUtil.StartupCheck());
             Assert.True(SettingUtil.StartupCheck(true));
             Assert.True(SettingUtil.CurrentSetting.User.Popup);
-            Assert.Contains("<popup>true</popup>", File.ReadAllText(SettingConfig.GetSettingFilePath()));
+            Assert.Contains("<popup>true</popup>", File.ReadAllText(Settings.Path));
+        }
+
+        [Fact]
+        public void MainWindowPopupToggleIsSaved()
+        {
+            Settings.Write(popup: true, autoUpdate: false);
+            SettingUtil.StartupCheck();
+            MediaInformationUtil.Instance.ShowMainForm();
+
+            App.OnUiThread(() =>
+            {
+                MenuStrip menu = MainFormController.Instance.MainFormInstance.Controls.OfType<MenuStrip>().Single();
+                ((ToolStripMenuItem)((ToolStripMenuItem)menu.Items[1]).DropDownItems[0]).PerformClick();
+            });
+
+            Assert.False(SettingUtil.CurrentSetting.User.Popup);
+            Assert.Contains("<popup>false</popup>", File.ReadAllText(Settings.Path));
+            MainFormController.Instance.CloseMainForm();
         }
     }
 }

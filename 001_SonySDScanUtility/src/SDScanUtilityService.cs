@@ -130,7 +130,7 @@ namespace Sony.SDScanUtility
 
                     if (cmdAdhod.o == null || cmdAdhod.r == false)
                     {
-                        object p = Activator.CreateInstance(cmdAdhod.t, MMFLib.MMFDataList);
+                        object p = Activator.CreateInstance(cmdAdhod.t, (object)MMFLib.MMFDataList);
                         cmdAdhod.o = (CustumCommandBase)p;
                     }
 

@@ -137,7 +137,8 @@ namespace Sony.SDScanUtility
         /// </summary>
         public void CloseMainForm()
         {
-            if (MainFormInstance == null)
+            // A form already closed by the user has nothing left to close or invoke on.
+            if (MainFormInstance == null || MainFormInstance.IsDisposed)
             {
                 return;
             }

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using Sony.SDScanUtility;
@@ -50,12 +52,21 @@ namespace GuiTests
         {
             SavedSettings = File.Exists(Settings.Path) ? File.ReadAllText(Settings.Path) : null;
             File.Delete(Settings.Path);
+            foreach (string device in Directory.GetDirectories(".", "?:").Concat(Directory.GetDirectories(".", "new-?")))
+            {
+                Directory.Delete(device, true);
+            }
 
             UiThread = new Thread(() => Application.Run(new HideForm()));
             UiThread.SetApartmentState(ApartmentState.STA);
             UiThread.Start();
             WaitFor(() => HideFormController.Instance.HideFormInstance != null && BackgroundThreadController.Instance.ServiceRunning && !MediaInformationUtil.Instance.BackgroundRunning);
             SettingsCreatedAtStart = File.Exists(Settings.Path) && SettingUtil.CurrentSetting != null;
+
+            // Mono lists the root "/" as the only drive (and its Environment.SystemDirectory is
+            // empty), so the start-up scan keeps "/" as an Unknown drive; the tests' cards are to
+            // be the only ones listed.
+            MediaInformationUtil.Instance.DriveList.Clear();
         }
 
         /// <summary>
@@ -63,14 +74,14 @@ namespace GuiTests
         /// </summary>
         public bool SettingsCreatedAtStart { get; private set; }
 
-        public static void WaitFor(Func<bool> condition, int seconds = 30)
+        public static void WaitFor(Func<bool> condition, int seconds = 30, [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
             {
                 if (watch.Elapsed.TotalSeconds > seconds)
                 {
-                    throw new TimeoutException();
+                    throw new TimeoutException("Waited in vain at " + System.IO.Path.GetFileName(file) + ":" + line);
                 }
                 Thread.Sleep(100);
             }

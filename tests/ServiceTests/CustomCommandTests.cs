@@ -3,6 +3,9 @@ using System.Linq;
 using Sony.SDScanUtility;
 using Xunit;
 
+// One service per process, driven from one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ServiceTests
 {
     /// <summary>

@@ -67,12 +67,24 @@ namespace GuiTests
             // empty), so the start-up scan keeps "/" as an Unknown drive; the tests' cards are to
             // be the only ones listed.
             MediaInformationUtil.Instance.DriveList.Clear();
+
+            UseTestSettings();
         }
 
         /// <summary>
         /// Whether the start created and loaded the settings file.
         /// </summary>
         public bool SettingsCreatedAtStart { get; private set; }
+
+        /// <summary>
+        /// From here on the update checks go to a stand-in (README), not to the address that the
+        /// code names, and the automatic check that the start set up is off.
+        /// </summary>
+        public static void UseTestSettings()
+        {
+            Settings.Write(popup: false, autoUpdate: false, serverName: "http://127.0.0.1:9/");
+            SettingUtil.StartupCheck();
+        }
 
         public static void WaitFor(Func<bool> condition, int seconds = 30, [CallerFilePath] string file = null, [CallerLineNumber] int line = 0)
         {
@@ -90,6 +102,22 @@ namespace GuiTests
         public static void OnUiThread(Action action)
         {
             HideFormController.Instance.HideFormInstance.Invoke(action);
+        }
+
+        /// <summary>
+        /// Answers the message box that the program shows next, and gives its text.
+        /// </summary>
+        public static string Answer(string button)
+        {
+            Form box = null;
+            WaitFor(() =>
+            {
+                OnUiThread(() => box = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.GetType().Name == "MessageBoxForm" && form.Visible));
+                return box != null;
+            }, 60);
+            string text = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box);
+            OnUiThread(() => box.Controls.OfType<Button>().Single(b => b.Text.Replace("&", "") == button).PerformClick());
+            return text;
         }
 
         public void Dispose()

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -7,13 +8,18 @@ using Xunit;
 namespace GuiTests
 {
     [Collection(App.Name)]
-    public class SettingTests
+    public class SettingTests : IDisposable
     {
         private readonly App App;
 
         public SettingTests(App app)
         {
             App = app;
+        }
+
+        public void Dispose()
+        {
+            App.UseTestSettings();
         }
 
         [Fact]

@@ -89,6 +89,10 @@ namespace Sony.SDScanUtility
                 }
 
                 BackgroundThreadController.Instance.Start();
+
+                // Application.Exit from a background thread closes no form under Mono, so no
+                // FormClosed comes; the background monitor is stopped at the exit as well.
+                Application.ApplicationExit += (exitSender, exitEvent) => BackgroundThreadController.Instance.Stop();
             }
             catch (Exception exp)
             {

@@ -128,6 +128,10 @@ namespace GuiTests
             {
                 File.WriteAllText(Settings.Path, SavedSettings);
             }
+            else
+            {
+                File.Delete(Settings.Path);
+            }
         }
     }
 }

@@ -31,11 +31,12 @@ namespace GuiTests
         [Fact]
         public void LoadReadsTheUserFile()
         {
-            Settings.Write(popup: false, autoUpdate: true);
+            // Both are on by default: off shows that the file was read.
+            Settings.Write(popup: false, autoUpdate: false);
 
             Assert.True(SettingUtil.StartupCheck());
             Assert.False(SettingUtil.CurrentSetting.User.Popup);
-            Assert.True(SettingUtil.CurrentSetting.User.AutoUpdateCheck);
+            Assert.False(SettingUtil.CurrentSetting.User.AutoUpdateCheck);
         }
 
         [Fact]

@@ -213,6 +213,21 @@ namespace System.ServiceProcess
             }
         }
 
+        private static Form[] TopLevelForms()
+        {
+            while (true)
+            {
+                try
+                {
+                    return Application.OpenForms.Cast<Form>().Where(form => form.TopLevel).ToArray();
+                }
+                catch (InvalidOperationException)
+                {
+                    // A form opened or closed meanwhile: the list is taken again.
+                }
+            }
+        }
+
         private static void Send(int dbtEvent, int unitMask)
         {
             if (unitMask == 0)
@@ -231,7 +246,7 @@ namespace System.ServiceProcess
                 Marshal.WriteInt16(volume, 16, 0);
 
                 MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form.TopLevel).ToList())
+                foreach (Form form in TopLevelForms())
                 {
                     try
                     {

@@ -38,8 +38,8 @@ namespace GuiTests
     }
 
     /// <summary>
-    /// The program as README starts it, in this process (its parts are singletons): the hidden
-    /// form on a UI thread of its own, with no settings file at start.
+    /// The program as README starts it, in this process (its parts are singletons): its entry
+    /// point on a UI thread of its own, with no settings file at start.
     /// </summary>
     public class App : IDisposable
     {
@@ -57,7 +57,7 @@ namespace GuiTests
                 Directory.Delete(device, true);
             }
 
-            UiThread = new Thread(() => Application.Run(new HideForm()));
+            UiThread = new Thread(() => typeof(HideForm).Assembly.EntryPoint.Invoke(null, null));
             UiThread.SetApartmentState(ApartmentState.STA);
             UiThread.Start();
             WaitFor(() => HideFormController.Instance.HideFormInstance != null && BackgroundThreadController.Instance.ServiceRunning && !MediaInformationUtil.Instance.BackgroundRunning);

@@ -12,7 +12,6 @@ namespace Sony.SDScanUtility
             /// </summary>
             public enum DriveCheckType : uint
             {
-                SD = 1,
                 NVMe = 2,
                 SCSI = 3,
             }

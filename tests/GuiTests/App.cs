@@ -60,12 +60,13 @@ namespace GuiTests
             UiThread = new Thread(() => typeof(HideForm).Assembly.EntryPoint.Invoke(null, null));
             UiThread.SetApartmentState(ApartmentState.STA);
             UiThread.Start();
-            WaitFor(() => HideFormController.Instance.HideFormInstance != null && BackgroundThreadController.Instance.ServiceRunning && !MediaInformationUtil.Instance.BackgroundRunning);
+            WaitFor(() => HideFormController.Instance.HideFormInstance != null && BackgroundThreadController.Instance.ServiceRunning);
             SettingsCreatedAtStart = File.Exists(Settings.Path) && SettingUtil.CurrentSetting != null;
 
             // Mono lists the root "/" as the only drive (and its Environment.SystemDirectory is
             // empty), so the start-up scan keeps "/" as an Unknown drive; the tests' cards are to
-            // be the only ones listed.
+            // be the only ones listed, once that scan has ended.
+            Device.Scanned('/');
             MediaInformationUtil.Instance.DriveList.Clear();
 
             UseTestSettings();

@@ -64,31 +64,44 @@ namespace GuiTests
             }
         }
 
+        /// <summary>
+        /// Starts a manual check as the Update menu does; it ends once its progress dialog has
+        /// closed, and the next one may start only then, as a user's would.
+        /// </summary>
+        private static IAsyncResult StartManualCheck()
+        {
+            return HideFormController.Instance.HideFormInstance.BeginInvoke(new MethodInvoker(() => UpdateController.Instance.ManualUpdateStart(HideFormController.Instance.HideFormInstance)));
+        }
+
         [Fact]
         public void ManualCheckFindsNewVersionNotFoundAndError()
         {
+            IAsyncResult check;
             using (UpdateServer server = new UpdateServer())
             {
                 UseServer(server);
-                HideFormController.Instance.HideFormInstance.BeginInvoke(new MethodInvoker(() => UpdateController.Instance.ManualUpdateStart(HideFormController.Instance.HideFormInstance)));
+                check = StartManualCheck();
                 Assert.StartsWith(MainResource.ManualUpdate_PriorMessage1, App.Answer("Yes"));
                 Assert.StartsWith(MainResource.ManualUpdate_Found, App.Answer("Yes"));
+                App.WaitFor(() => check.IsCompleted);
             }
 
             using (UpdateServer server = new UpdateServer(description => description.Replace("Value=\"1.1.0\"", "Value=\"1.0.0\"")))
             {
                 UseServer(server);
-                HideFormController.Instance.HideFormInstance.BeginInvoke(new MethodInvoker(() => UpdateController.Instance.ManualUpdateStart(HideFormController.Instance.HideFormInstance)));
+                check = StartManualCheck();
                 App.Answer("Yes");
                 Assert.Equal(MainResource.ManualUpdate_NotFound, App.Answer("OK"));
+                App.WaitFor(() => check.IsCompleted);
             }
 
             // The stand-in down: the error message, with the download status in its code.
-            HideFormController.Instance.HideFormInstance.BeginInvoke(new MethodInvoker(() => UpdateController.Instance.ManualUpdateStart(HideFormController.Instance.HideFormInstance)));
+            check = StartManualCheck();
             App.Answer("Yes");
             string error = App.Answer("OK");
             Assert.StartsWith(MainResource.ErrMsgForManualUpdateCheck1, error);
             Assert.Matches("[0-9A-F]{8}-[0-9A-F]{8}$", error);
+            App.WaitFor(() => check.IsCompleted);
 
             // A manual check turns the automatic ones off for the rest of the run; the automatic
             // tests, in whatever order they run, find them on as at a start.

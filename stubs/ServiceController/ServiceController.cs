@@ -21,12 +21,7 @@ namespace System.ServiceProcess
     public enum ServiceControllerStatus
     {
         Stopped = 1,
-        StartPending = 2,
-        StopPending = 3,
         Running = 4,
-        ContinuePending = 5,
-        PausePending = 6,
-        Paused = 7,
     }
 
     public class ServiceController
@@ -59,8 +54,7 @@ namespace System.ServiceProcess
 
         public void Stop()
         {
-            ServiceHost.Call(ServiceName, "OnStop");
-            ServiceHost.SetRunning(ServiceName, false);
+            ServiceHost.Stop(ServiceName);
         }
     }
 
@@ -82,11 +76,12 @@ namespace System.ServiceProcess
             }
         }
 
-        public static void SetRunning(string name, bool running)
+        public static void Stop(string name)
         {
+            Call(name, "OnStop");
             lock (Services)
             {
-                if (running) Running.Add(name); else Running.Remove(name);
+                Running.Remove(name);
             }
         }
 

@@ -90,9 +90,9 @@ namespace Sony.SDScanUtility
 
                 BackgroundThreadController.Instance.Start();
 
-                // Application.Exit from a background thread closes no form under Mono, so no
-                // FormClosed comes; the background monitor is stopped at the exit as well.
-                Application.ApplicationExit += (exitSender, exitEvent) => BackgroundThreadController.Instance.Stop();
+                // Under Mono, Application.Exit closes the forms without FormClosed; what that handler
+                // releases, the monitor and the tray icon, is released at the exit as well.
+                Application.ApplicationExit += (exitSender, exitEvent) => HideForm_FormClosed(this, null);
             }
             catch (Exception exp)
             {

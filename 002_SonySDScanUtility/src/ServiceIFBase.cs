@@ -33,7 +33,7 @@ namespace Sony.SDScanUtility
             MMFSecurity.AddAccessRule(
                 new AccessRule<MemoryMappedFileRights>(
                     new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-                    MemoryMappedFileRights.FullControl,
+                    MemoryMappedFileRights.ReadWriteExecute,
                     AccessControlType.Allow));
         }
 

@@ -356,13 +356,13 @@ namespace Sony.SDScanUtility
                 //ディレクトリ作成
                 System.IO.Directory.CreateDirectory(path);
 
-                //サブフォルダ・ファイルへ継承する
-                InheritanceFlags inheritanceFlags = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
+                //This folder only: each settings file keeps what it inherits from the application data folder, so only its creator may change it
+                InheritanceFlags inheritanceFlags = InheritanceFlags.None;
                 PropagationFlags propagationFlags = PropagationFlags.None;
 
-                //Everyone:全員にフル コントロールを許可する
+                //Everyone: may read the folder and create a settings file of their own in it
                 FileSystemAccessRule accessRule
-                    = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, inheritanceFlags, propagationFlags, AccessControlType.Allow);
+                    = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.ReadAndExecute | FileSystemRights.CreateFiles, inheritanceFlags, propagationFlags, AccessControlType.Allow);
 
                 //ディレクトリのアクセス権限を操作するにはアクセス制御セキュリティを使用する
                 DirectorySecurity dirSecurity = System.IO.Directory.GetAccessControl(path);

@@ -197,8 +197,8 @@ namespace Sony.SDScanUtility
         public const int DataAreaTotalSize = DataAreaSize * 5;
 
         public const int DataArea1Offset = 0;
-        public const int DataArea2Offset = 0;
-        public const int DataArea3Offset = DataArea1Offset + DataArea1Size;
+        public const int DataArea2Offset = DataArea1Offset + DataArea1Size;
+        public const int DataArea3Offset = DataArea2Offset + DataArea2Size;
         public const int DataArea4Offset = DataArea3Offset + DataArea3Size;
         public const int DataArea5Offset = DataArea4Offset + DataArea4Size;
     }

@@ -36,12 +36,12 @@ namespace Sony.SDScanUtility
         /// <summary>データエリア1 オフセット</summary>
         public const int DataArea1Offset = 0x0000;
         /// <summary>データエリア2 オフセット</summary>
-        public const int DataArea2Offset = 0x0000;
+        public const int DataArea2Offset = 0x1000;
         /// <summary>データエリア3 オフセット</summary>
-        public const int DataArea3Offset = 0x1000;
+        public const int DataArea3Offset = 0x2000;
         /// <summary>データエリア4 オフセット</summary>
-        public const int DataArea4Offset = 0x2000;
+        public const int DataArea4Offset = 0x3000;
         /// <summary>データエリア5 オフセット</summary>
-        public const int DataArea5Offset = 0x3000;
+        public const int DataArea5Offset = 0x4000;
     }
 }

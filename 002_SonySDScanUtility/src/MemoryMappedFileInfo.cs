@@ -63,8 +63,6 @@ namespace Sony.SDScanUtility
             /// <returns>なし</returns>
             public DataArea(int size, int offset)
             {
-                // Areas 0 and 1 both use offset 0, so the two command areas overlap in the same 4
-                // KB.
                 Size = size;
                 Offset = offset;
             }

@@ -85,10 +85,10 @@ namespace Sony.SDScanUtility
                     HandleInheritability.Inheritable);
 
                 this.MMVAccessor1 = this.MMFLib.CreateViewAccessor(0 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
-                this.MMVAccessor2 = this.MMFLib.CreateViewAccessor(0 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
-                this.MMVAccessor3 = this.MMFLib.CreateViewAccessor(1 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
-                this.MMVAccessor4 = this.MMFLib.CreateViewAccessor(2 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
-                this.MMVAccessor5 = this.MMFLib.CreateViewAccessor(3 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
+                this.MMVAccessor2 = this.MMFLib.CreateViewAccessor(1 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
+                this.MMVAccessor3 = this.MMFLib.CreateViewAccessor(2 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
+                this.MMVAccessor4 = this.MMFLib.CreateViewAccessor(3 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
+                this.MMVAccessor5 = this.MMFLib.CreateViewAccessor(4 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
             }
             catch (Exception err)
             {

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Sony.SDScanUtility;
 using Xunit;
 
@@ -35,6 +37,12 @@ namespace GuiTests
             byte[] result = null;
             Assert.Equal(0, ServiceIF.Instance.TestSendCmdCore(100, 10, o => new byte[16], null, null, null, (byte[] d1, byte[] d2, byte[] d3, out object o) => { result = d1; o = null; }, null));
             Assert.Equal(0xFF, result[0]);
+
+            // A second command buffer leaves the first as it was: an inquiry of the absent drive Q:.
+            byte[] inquiry = new byte[16];
+            inquiry[8] = 3;
+            Assert.Equal(0, ServiceIF.Instance.TestSendCmdCore(128 + 17, 10, o => inquiry, null, o => Enumerable.Repeat((byte)0xAA, 16).ToArray(), null, (byte[] d1, byte[] d2, byte[] d3, out object o) => { result = d1; o = null; }, null));
+            Assert.Equal(ErrorReason.ScsiCanNotOpenDrive, (ErrorReason)BitConverter.ToUInt64(result, 0));
         }
     }
 }

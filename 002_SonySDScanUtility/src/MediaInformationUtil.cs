@@ -383,14 +383,18 @@ namespace Sony.SDScanUtility
                 // of the running message.
                 message = String.IsNullOrEmpty(message) ? MainResource.Main_Running : message;
             }
-            // With no service check and no drives, stepMax stays 0 and no form or worker is
-            // started.
+            // With no service check and no drives, stepMax stays 0, no form or worker is started
+            // and nothing is left running.
             if (0 < stepMax)
             {
                 this.HiddenForm.Setup(this.DriveCheck_DoWork, this.DriveCheck_Completed, driveCheckArg, message, 0, stepMax);
 
                 //画面付き非同期起動
                 this.HiddenForm.StartWithHidden(HideFormController.Instance.HideFormInstance);
+            }
+            else
+            {
+                this.BackgroundRunning = false;
             }
         }
 

@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Sony.SDScanUtility;
 using Xunit;
@@ -91,6 +95,14 @@ namespace GuiTests
             Device.RemoveAndWait('L');
 
             Assert.Equal(LifeSpanStatus.Unknown, resource.LifeStatus);
+        }
+
+        [Fact]
+        public void ScanOfNoDriveEndsAtOnce()
+        {
+            MediaInformationUtil.Instance.RunWithoutProgress(new List<string>(), false);
+
+            Assert.False(MediaInformationUtil.Instance.BackgroundRunning);
         }
 
         private static string TrayText()

@@ -75,9 +75,16 @@ namespace Sony.SDScanUtility
         {
             try
             {
-                // The lock only makes create-or-activate atomic between callers. Creation itself
-                // is marshalled to the UI thread through the hidden form, which must already be
-                // set.
+                // Calls from other threads are marshalled to the UI thread through the hidden form,
+                // which must already be set, before the lock: one held while waiting on Invoke
+                // would deadlock with the UI thread waiting for it here or in CloseMainForm.
+                if (HideFormController.Instance.HideFormInstance.InvokeRequired)
+                {
+                    HideFormController.Instance.HideFormInstance.Invoke(new Action(ShowMainForm));
+                    return;
+                }
+
+                // The lock only makes create-or-activate atomic between callers.
                 lock (this.MainFormLock)
                 {
                     if (MainFormInstance == null || MainFormInstance.IsDisposed)

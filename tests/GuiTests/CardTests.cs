@@ -105,6 +105,24 @@ namespace GuiTests
             Assert.False(MediaInformationUtil.Instance.BackgroundRunning);
         }
 
+        [Fact]
+        public void MainWindowOpenedFromTheTrayWhileABackgroundThreadOpensIt()
+        {
+            // The tray's Open runs on the UI thread after the background thread has begun to open
+            // the window.
+            IAsyncResult tray = HideFormController.Instance.HideFormInstance.BeginInvoke(new MethodInvoker(() =>
+            {
+                Thread.Sleep(500);
+                MediaInformationUtil.Instance.ShowMainForm();
+            }));
+            Task background = Task.Run(() => MainFormController.Instance.ShowMainForm());
+
+            Assert.True(background.Wait(10000));
+            App.WaitFor(() => tray.IsCompleted);
+            Assert.Equal(MainFormController.ShowStatus.Shown, MainFormController.Instance.GetStatus());
+            MainFormController.Instance.CloseMainForm();
+        }
+
         private static string TrayText()
         {
             NotifyIcon icon = (NotifyIcon)typeof(HideForm).GetField("TaskTrayIcon", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(HideFormController.Instance.HideFormInstance);

@@ -193,7 +193,14 @@ namespace Sony.SDScanUtility
                     new FileInfo(sourceFileName).Length >= MaxFileSize)
                 {
                     //ログファイルが規定以上大きくなっていたら、ログファイルを書き換え退避(上書き保存)
-                    File.Replace(sourceFileName, destFileName, null);
+                    if (File.Exists(destFileName))
+                    {
+                        File.Replace(sourceFileName, destFileName, null);
+                    }
+                    else
+                    {
+                        File.Move(sourceFileName, destFileName);
+                    }
                 }
             }
             catch 

@@ -384,7 +384,7 @@ namespace Sony.SDScanUtility
 	    {
 		    SettingXml<SettingXmlForUpdateR> result = null;
 
-		    using (FileStream fs = new FileStream(path, FileMode.Open))
+		    using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
 		    {
 			    XmlSerializer serializer = new XmlSerializer(typeof(SettingXml<SettingXmlForUpdateR>));
                 XmlReaderSettings readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };

@@ -36,7 +36,7 @@ namespace Sony.SDScanUtility
                 var serializer = new XmlSerializer(typeof(UpdateInformationXML));
                 // FileMode.Open throws when the file does not exist; that case ends in the catch
                 // below.
-                using (var stream = new FileStream(filename, FileMode.Open))
+                using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     return (UpdateInformationXML)(serializer.Deserialize(stream));
                 }

@@ -117,7 +117,7 @@ namespace Sony.SDScanUtility
         /// <returns>The list of language tags, or null on failure</returns>
         private static string[] GetUserPreferredUILanguages()
         {
-            StringBuilder sb = new StringBuilder();
+            char[] buffer = null;
             uint languageCount;             // out, number of languages
             uint languageBufferSize = 0;    // in/out, 0:get number of languages / other:the size of the buffer to be used for receiving the list
             string[] array = null;
@@ -126,11 +126,11 @@ namespace Sony.SDScanUtility
             if (Win32Import.GetUserPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, null, ref languageBufferSize)) {
 
                 // Success, first attempt.
-                sb.EnsureCapacity((int)languageBufferSize);     // Set capacity
-                if (Win32Import.GetUserPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, sb, ref languageBufferSize)) {
+                buffer = new char[languageBufferSize];     // Set capacity
+                if (Win32Import.GetUserPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, buffer, ref languageBufferSize)) {
 
-                    // Success.
-                    array = sb.ToString().Split('\0');
+                    // Success: the languages, each ended by a null, and a null after the last.
+                    array = new string(buffer).TrimEnd('\0').Split('\0');
                 }
                 else {
 
@@ -153,7 +153,7 @@ namespace Sony.SDScanUtility
         /// <returns>The list of language tags, or null on failure</returns>
         private static string[] GetSystemPreferredUILanguages()
         {
-            StringBuilder sb = new StringBuilder();
+            char[] buffer = null;
             uint languageCount;             // out, number of languages
             uint languageBufferSize = 0;    // in/out, 0:get number of languages / other:the size of the buffer to be used for receiving the list
             string[] array = null;
@@ -161,11 +161,11 @@ namespace Sony.SDScanUtility
             if (Win32Import.GetSystemPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, null, ref languageBufferSize)) {
 
                 // Success, first attempt.
-                sb.EnsureCapacity((int)languageBufferSize);     // Set capacity
-                if (Win32Import.GetSystemPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, sb, ref languageBufferSize)) {
+                buffer = new char[languageBufferSize];     // Set capacity
+                if (Win32Import.GetSystemPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, buffer, ref languageBufferSize)) {
 
-                    // Success.
-                    array = sb.ToString().Split('\0');
+                    // Success: the languages, each ended by a null, and a null after the last.
+                    array = new string(buffer).TrimEnd('\0').Split('\0');
                 }
                 else {
 

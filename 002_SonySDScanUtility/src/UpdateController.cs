@@ -223,8 +223,8 @@ namespace Sony.SDScanUtility
         {
             try
             {
-                // Also sets _AutoUpdateEnable false; nothing here sets it back, so automatic
-                // checks stay off afterwards.
+                // Also sets _AutoUpdateEnable false, so no automatic check runs beside the manual
+                // one; AutoUpdateEnable below sets it back.
                 AutoUpdateCheckResultFormForceClose();
                 //手動チェックするか、確認ダイアログ
                 ManualUpdateStopFlag = false;
@@ -247,6 +247,7 @@ MultilingualResource.MultilingualResource.ApplicationName, MessageBoxButtons.Yes
                     pf.ShowDialog(owner);
                 }
 
+                AutoUpdateEnable();
             }
             catch (Exception ex)
             {

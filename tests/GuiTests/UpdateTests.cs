@@ -102,10 +102,6 @@ namespace GuiTests
             Assert.StartsWith(MainResource.ErrMsgForManualUpdateCheck1, error);
             Assert.Matches("[0-9A-F]{8}-[0-9A-F]{8}$", error);
             App.WaitFor(() => check.IsCompleted);
-
-            // A manual check turns the automatic ones off for the rest of the run; the automatic
-            // tests, in whatever order they run, find them on as at a start.
-            typeof(UpdateController).GetMethod("AutoUpdateEnable", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(UpdateController.Instance, null);
         }
 
         [Theory]

@@ -87,7 +87,7 @@ namespace Sony.SDScanUtility
 
         private void ParamCheck()
         {
-           if ((Vesion < DriveCheckCommandInfo.SupportMinVersion) && (Vesion > DriveCheckCommandInfo.SupportMaxVersion))
+           if ((Vesion < DriveCheckCommandInfo.SupportMinVersion) || (Vesion > DriveCheckCommandInfo.SupportMaxVersion))
             {
                 throw new ArgumentException();
             }

@@ -72,8 +72,8 @@ namespace Sony.SDScanUtility
         private void ApiSeekRead(UInt32 PageOffset, UInt16 NumberOfPage, Byte[] Buffer, UInt16 PageSize)
         {
             // The byte offset is PageOffset × PageSize, e.g. page 10 of 512 bytes is offset 5120;
-            // the multiply is done in 32 bits before widening to 64.
-            SetFilePointerEx(PageOffset * PageSize, StartPoint.Begin);
+            // the multiply is done in 64 bits, so offsets beyond 4 GiB do not wrap.
+            SetFilePointerEx((Int64)PageOffset * PageSize, StartPoint.Begin);
 
             UInt32 readsize;
 

@@ -30,7 +30,7 @@ namespace ServiceTests
             Directory.Delete("E:", true);
         }
 
-        private static byte[][] Check(int command, ulong commandID)
+        private static byte[][] Check(int command, ulong commandID, ulong version = 0)
         {
             using (MemoryMappedFile map = MemoryMappedFile.OpenExisting(MemoryMappedFileInfo.MemoryMappedFileName))
             {
@@ -39,6 +39,7 @@ namespace ServiceTests
                 {
                     view.WriteArray(0, new byte[4096], 0, 4096);
                 }
+                views[MemoryMappedFileInfo.MboxDataArea_CommandParam1].WriteArray(0, BitConverter.GetBytes(version), 0, 8);
                 views[MemoryMappedFileInfo.MboxDataArea_CommandParam1].WriteArray(8, BitConverter.GetBytes(commandID), 0, 8);
 
                 HostedService.Instance.CustomCommand(command);
@@ -82,6 +83,32 @@ namespace ServiceTests
             byte[][] signature = Check(DriveE, 1);
             Assert.Equal(ErrorReason.Success, Reason(signature));
             Assert.All(signature[MemoryMappedFileInfo.MboxDataArea_IDDataOffset].Take(512), b => Assert.Equal(2, b));
+        }
+
+        [Fact]
+        public void AnotherVersionIsRefused()
+        {
+            byte[][] areas = Check(DriveE, 3, 1);
+
+            Assert.All(areas[MemoryMappedFileInfo.MboxDataArea_ResultOffset], b => Assert.Equal(MemoryMappedFileInfo.MboxData_Result_NG, b));
+        }
+
+        [Fact]
+        public void ReadsAPageBeyondFourGiB()
+        {
+            using (FileStream sectors = new FileStream("E:/sectors", FileMode.Open))
+            {
+                sectors.Seek(0x100000000L + 512, SeekOrigin.Begin);
+                sectors.Write(Enumerable.Repeat((byte)7, 512).ToArray(), 0, 512);
+            }
+            SystemAPIWrapper wrapper = new SystemAPIWrapper();
+            byte[] page = new byte[512];
+
+            wrapper.Open(SystemAPIInfo.VolumeUNCStringHeader + "E:");
+            wrapper.SeekRead(0x800001, 1, page, 512);
+            wrapper.Close();
+
+            Assert.All(page, b => Assert.Equal(7, b));
         }
 
         [Theory]

@@ -89,7 +89,7 @@ namespace Sony.SDScanUtility
         public void SetResultValue(byte value = MemoryMappedFileInfo.MboxData_Result_NG)
         {
             MMFDataList[MemoryMappedFileInfo.MboxDataArea_ResultOffset].Fill(value, 0);
-            MMVAList[MemoryMappedFileInfo.MboxDataArea_ResultOffset].WriteArray(0, MMFDataList[MemoryMappedFileInfo.MboxDataArea_ResultOffset], 0, MMFDataList[MemoryMappedFileInfo.MboxDataArea_IDDataOffset].Length);
+            MMVAList[MemoryMappedFileInfo.MboxDataArea_ResultOffset].WriteArray(0, MMFDataList[MemoryMappedFileInfo.MboxDataArea_ResultOffset], 0, MMFDataList[MemoryMappedFileInfo.MboxDataArea_ResultOffset].Length);
         }
         #endregion
     }

@@ -126,7 +126,7 @@ namespace Sony.SDScanUtility
                 CustumCommandBase targetInstance = null;
                 for (int i = 0; i < CommandTypeList.Length; i++)
                 {
-                    CommandType cmdAdhod = CommandTypeList[i];
+                    ref CommandType cmdAdhod = ref CommandTypeList[i];
 
                     if (cmdAdhod.o == null || cmdAdhod.r == false)
                     {

@@ -36,6 +36,7 @@ namespace Sony.SDScanUtility
             if (!mtxAquired)
             {
                 TraceLib.Error(TraceStringService.UsageRightsLib_Create_Mutex_NG);
+                mtx.Dispose();
                 throw new ApplicationException();
             }
             TraceLib.Debug(TraceStringService.UsageRightsLib_Create_Mutex);

@@ -572,6 +572,8 @@ namespace Sony.SDScanUtility
 
             //サービスよりドライブの状態情報を取得 : GetMediaInformation
 
+            // Cleared first, so a drive whose information is not read shows no model name.
+            this.Data = null;
             bool flagNvme = false;                                                  //初期化
             // Retries only while the result stays Unknown. Cancel, a successful read, or an absent
             // medium ends the loop. If all 10 tries fail, the status stays Unknown.

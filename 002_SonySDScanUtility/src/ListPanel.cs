@@ -17,7 +17,12 @@ namespace Sony.SDScanUtility
 
         public void Synchronize(Dictionary<char, MediaInformationResource> driveList)
         {
+            Control[] previous = this.Controls.Cast<Control>().ToArray();
             this.Controls.Clear();
+            foreach (Control control in previous)
+            {
+                control.Dispose();
+            }
 
             if (0 < driveList.Count)
             {

@@ -222,11 +222,13 @@ namespace Sony.SDScanUtility
             try
             {
                 // CenterParent centers on this form because ShowDialog receives it as the owner.
-                AboutDlg aboutDlg = new AboutDlg
+                using (AboutDlg aboutDlg = new AboutDlg
                 {
                     StartPosition = FormStartPosition.CenterParent
-                };
-                aboutDlg.ShowDialog(this);
+                })
+                {
+                    aboutDlg.ShowDialog(this);
+                }
             }
             catch (Exception exp)
             {

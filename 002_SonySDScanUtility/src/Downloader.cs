@@ -19,8 +19,8 @@ namespace Sony.SDScanUtility
         /// </summary>
         const string WebClientHeaders = "SDScanUtility";
         /// <summary>
-        /// Replaced on each DownloadStringCore call; Cancel and Dispose act only on the most recent
-        /// client.
+        /// Replaced on each DownloadStringCore call, which disposes the previous one; Cancel and
+        /// Dispose act only on the most recent client.
         /// </summary>
         private MyWebClient? DownloadClient;
 
@@ -223,6 +223,7 @@ namespace Sony.SDScanUtility
                 //コード側でプロトコルを固定化する。
 
 
+                DownloadClient?.Dispose();
                 DownloadClient = new MyWebClient();
                 // Uses the system proxy with the logged-on user's credentials so authenticating
                 // proxies work.

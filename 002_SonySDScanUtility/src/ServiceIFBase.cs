@@ -40,6 +40,12 @@ namespace Sony.SDScanUtility
         public void Dispose()
         {
             ReleaseMutex();
+            this.MMVAccessor1?.Dispose();
+            this.MMVAccessor2?.Dispose();
+            this.MMVAccessor3?.Dispose();
+            this.MMVAccessor4?.Dispose();
+            this.MMVAccessor5?.Dispose();
+            this.MMFLib?.Dispose();
         }
 
         public bool IsServiceEnabled()
@@ -48,8 +54,10 @@ namespace Sony.SDScanUtility
 
             try
             {
-                var scr = new ServiceController(this.SDScanUtilityServiceController.ServiceName);
-                blStatus = scr.Status == ServiceControllerStatus.Running;
+                using (var scr = new ServiceController(this.SDScanUtilityServiceController.ServiceName))
+                {
+                    blStatus = scr.Status == ServiceControllerStatus.Running;
+                }
             }
             catch (Exception err)
             {

@@ -24,7 +24,7 @@ namespace System.ServiceProcess
         Running = 4,
     }
 
-    public class ServiceController
+    public class ServiceController : ComponentModel.Component
     {
         public ServiceController()
         {

@@ -46,6 +46,7 @@ namespace Sony.SDScanUtility
             this.MMVAccessor4?.Dispose();
             this.MMVAccessor5?.Dispose();
             this.MMFLib?.Dispose();
+            this.SDScanUtilityServiceController?.Dispose();
         }
 
         public bool IsServiceEnabled()

@@ -152,11 +152,11 @@ namespace Sony.SDScanUtility
         /// </summary>
         public static readonly DataArea[] DataAreaList = new DataArea[]
             {
-                    new DataArea (4096,MemoryMappedFileConfig.DataArea1Offset),
-                    new DataArea (4096,MemoryMappedFileConfig.DataArea2Offset),
-                    new DataArea (4096,MemoryMappedFileConfig.DataArea3Offset),
-                    new DataArea (4096,MemoryMappedFileConfig.DataArea4Offset),
-                    new DataArea (4096,MemoryMappedFileConfig.DataArea5Offset),
+                    new DataArea (MemoryMappedFileConfig.DataArea1Size,MemoryMappedFileConfig.DataArea1Offset),
+                    new DataArea (MemoryMappedFileConfig.DataArea2Size,MemoryMappedFileConfig.DataArea2Offset),
+                    new DataArea (MemoryMappedFileConfig.DataArea3Size,MemoryMappedFileConfig.DataArea3Offset),
+                    new DataArea (MemoryMappedFileConfig.DataArea4Size,MemoryMappedFileConfig.DataArea4Offset),
+                    new DataArea (MemoryMappedFileConfig.DataArea5Size,MemoryMappedFileConfig.DataArea5Offset),
             };
 
         public struct DataArea

@@ -11,11 +11,11 @@ namespace Sony.SDScanUtility
         Dictionary<ulong, ErrorReason> scsiErrorToReason =
            new Dictionary<ulong, ErrorReason>
                {
-                        {0, ErrorReason.Success},
+                        {NvmPassThroughWrapper.NVM_PT_NO_ERROR, ErrorReason.Success},
                         {SystemAPIInfo.GetLastErrorEx, ErrorReason.ScsiWin32ApiError},
                         {SystemAPIInfo.ScsiSenseKeyNotZero, ErrorReason.ScsiSenseKeyNotZero},
                         {SystemAPIInfo.ScsiParameterEtc, ErrorReason.ScsiParameterEtc},
-                        {0xFF000000, ErrorReason.ScsiCanNotAllocateMemory},
+                        {NvmPassThroughWrapper.NVM_PT_SYSTEM_ERROR, ErrorReason.ScsiCanNotAllocateMemory},
                };
 
         public override bool StopRequest

@@ -66,7 +66,7 @@ namespace Sony.SDScanUtility
                     // trace listeners only.
                     if ((LogMode & LogModeFile) != 0)
                     {
-                        string logdir = Path.Combine(TraceLibConfing.OutputDirectory, "MediaScanUtility");
+                        string logdir = Path.Combine(TraceLibConfing.OutputDirectory, TraceLibConfing.DebugLogDirectory);
                         fileNameP = String.Empty;
 
                         fileNameP = logdir + Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension1;
@@ -100,7 +100,7 @@ namespace Sony.SDScanUtility
             {
                 // A missing key or value yields the default LogModeOff; a value that is not a
                 // DWORD makes the cast throw, which also ends as off.
-                LogMode = (int)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Sony Corporation\\MediaScanUtility\\Debug", RegistryRegistryMode, LogModeOff);
+                LogMode = (int)Registry.GetValue(TraceLibConfing.DebugLibRegistryKey, RegistryRegistryMode, LogModeOff);
             }
             catch (Exception)
             {
@@ -282,7 +282,7 @@ namespace Sony.SDScanUtility
                 DateTime date = DateTime.Now;
 
                 string strDmpFile = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
-                strDmpFile += Path.DirectorySeparatorChar + "MediaScanUtility";
+                strDmpFile += Path.DirectorySeparatorChar + TraceLibConfing.DebugLogDirectory;
                 Directory.CreateDirectory(strDmpFile);
                 strDmpFile += Path.DirectorySeparatorChar + "DUMP_" + date.Year.ToString("0000") + date.Month.ToString("00") + date.Day.ToString("00") + "_" + date.Hour.ToString("00") + date.Minute.ToString("00") + date.Second.ToString("00") + "_" + date.Millisecond.ToString("0000") + ".bin";
                 File.WriteAllBytes(strDmpFile, Data);

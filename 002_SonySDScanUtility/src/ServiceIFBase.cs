@@ -27,7 +27,7 @@ namespace Sony.SDScanUtility
         protected ServiceIFBase()
         {
             SDScanUtilityServiceController = new ServiceController();
-            SDScanUtilityServiceController.ServiceName = "MediaScanUtilityHelper";
+            SDScanUtilityServiceController.ServiceName = ServiceConfig.ServiceName;
 
             MMFSecurity = new MemoryMappedFileSecurity();
             MMFSecurity.AddAccessRule(
@@ -86,18 +86,18 @@ namespace Sony.SDScanUtility
             try
             {
                 this.MMFLib = MemoryMappedFile.CreateOrOpen(
-                    "Global\\SonySDScanUtilityHelperMappedFile",
-                    5 * 4096,
+                    ServiceConfig.MappedFileName,
+                    MemoryMappedFileConfig.DataAreaTotalSize,
                     MemoryMappedFileAccess.ReadWriteExecute,
                     MemoryMappedFileOptions.None,
                     this.MMFSecurity,
                     HandleInheritability.Inheritable);
 
-                this.MMVAccessor1 = this.MMFLib.CreateViewAccessor(0 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
-                this.MMVAccessor2 = this.MMFLib.CreateViewAccessor(1 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
-                this.MMVAccessor3 = this.MMFLib.CreateViewAccessor(2 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
-                this.MMVAccessor4 = this.MMFLib.CreateViewAccessor(3 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
-                this.MMVAccessor5 = this.MMFLib.CreateViewAccessor(4 * 4096, 4096, MemoryMappedFileAccess.ReadWriteExecute);
+                this.MMVAccessor1 = this.MMFLib.CreateViewAccessor(MemoryMappedFileConfig.DataArea1Offset, MemoryMappedFileConfig.DataArea1Size, MemoryMappedFileAccess.ReadWriteExecute);
+                this.MMVAccessor2 = this.MMFLib.CreateViewAccessor(MemoryMappedFileConfig.DataArea2Offset, MemoryMappedFileConfig.DataArea2Size, MemoryMappedFileAccess.ReadWriteExecute);
+                this.MMVAccessor3 = this.MMFLib.CreateViewAccessor(MemoryMappedFileConfig.DataArea3Offset, MemoryMappedFileConfig.DataArea3Size, MemoryMappedFileAccess.ReadWriteExecute);
+                this.MMVAccessor4 = this.MMFLib.CreateViewAccessor(MemoryMappedFileConfig.DataArea4Offset, MemoryMappedFileConfig.DataArea4Size, MemoryMappedFileAccess.ReadWriteExecute);
+                this.MMVAccessor5 = this.MMFLib.CreateViewAccessor(MemoryMappedFileConfig.DataArea5Offset, MemoryMappedFileConfig.DataArea5Size, MemoryMappedFileAccess.ReadWriteExecute);
             }
             catch (Exception err)
             {
@@ -112,11 +112,11 @@ namespace Sony.SDScanUtility
             try
             {
                 byte[] buf = new UInt32[1024].SelectMany(BitConverter.GetBytes).ToArray();
-                this.MMVAccessor1.WriteArray(0, buf, 0, 4096);
-                this.MMVAccessor2.WriteArray(0, buf, 0, 4096);
-                this.MMVAccessor3.WriteArray(0, buf, 0, 4096);
-                this.MMVAccessor4.WriteArray(0, buf, 0, 4096);
-                this.MMVAccessor5.WriteArray(0, buf, 0, 4096);
+                this.MMVAccessor1.WriteArray(0, buf, 0, MemoryMappedFileConfig.DataArea1Size);
+                this.MMVAccessor2.WriteArray(0, buf, 0, MemoryMappedFileConfig.DataArea2Size);
+                this.MMVAccessor3.WriteArray(0, buf, 0, MemoryMappedFileConfig.DataArea3Size);
+                this.MMVAccessor4.WriteArray(0, buf, 0, MemoryMappedFileConfig.DataArea4Size);
+                this.MMVAccessor5.WriteArray(0, buf, 0, MemoryMappedFileConfig.DataArea5Size);
             }
             catch (Exception err)
             {
@@ -226,7 +226,7 @@ namespace Sony.SDScanUtility
             {
                 UInt32 waitTime = 0;
 
-                this.UsageRightsMutex = Mutex.OpenExisting("Global\\SonySDScanUtilityHelperMutex");
+                this.UsageRightsMutex = Mutex.OpenExisting(ServiceConfig.MutexName);
 
                 do
                 {
@@ -285,7 +285,7 @@ namespace Sony.SDScanUtility
             try
             {
                 byte[] clear = new UInt32[1024].SelectMany(BitConverter.GetBytes).ToArray();
-                byte[] buf = new byte[4096];
+                byte[] buf = new byte[MemoryMappedFileConfig.DataArea3Size];
                 UInt32 waitTime = 0;
 
                 do
@@ -297,7 +297,7 @@ namespace Sony.SDScanUtility
 
                     System.Threading.Thread.Sleep(PollingInterval);
 
-                    this.MMVAccessor3.ReadArray(0, buf, 0, 4096);
+                    this.MMVAccessor3.ReadArray(0, buf, 0, MemoryMappedFileConfig.DataArea3Size);
 
                     // If the content does not match
                     if (!clear.SequenceEqual(buf)) break;
@@ -340,13 +340,13 @@ namespace Sony.SDScanUtility
 
             try
             {
-                byte[] buf1 = new byte[4096];
-                byte[] buf2 = new byte[4096];
-                byte[] buf3 = new byte[4096];
+                byte[] buf1 = new byte[MemoryMappedFileConfig.DataArea3Size];
+                byte[] buf2 = new byte[MemoryMappedFileConfig.DataArea4Size];
+                byte[] buf3 = new byte[MemoryMappedFileConfig.DataArea5Size];
 
-                if (this.ReadMappedFile(3, 4096, buf1) &&
-                    this.ReadMappedFile(4, 4096, buf2) &&
-                    this.ReadMappedFile(5, 4096, buf3))
+                if (this.ReadMappedFile(3, MemoryMappedFileConfig.DataArea3Size, buf1) &&
+                    this.ReadMappedFile(4, MemoryMappedFileConfig.DataArea4Size, buf2) &&
+                    this.ReadMappedFile(5, MemoryMappedFileConfig.DataArea5Size, buf3))
                 {
                     a1(buf1, buf2, buf3, o3);
                     stats = SendCmdStutus.OK;
@@ -365,14 +365,14 @@ namespace Sony.SDScanUtility
         [Obsolete("Function for testing is called.")]
         public static void TestServiceStart()
         {
-            var scr = new ServiceController("MediaScanUtilityHelper");
+            var scr = new ServiceController(ServiceConfig.ServiceName);
             scr.Start();
         }
 
         [Obsolete("Function for testing is called.")]
         public static void TestServiceStop()
         {
-            var scr = new ServiceController("MediaScanUtilityHelper");
+            var scr = new ServiceController(ServiceConfig.ServiceName);
             scr.Stop();
         }
 
@@ -381,7 +381,7 @@ namespace Sony.SDScanUtility
         {
             try
             {
-                var scr = new ServiceController("MediaScanUtilityHelper");
+                var scr = new ServiceController(ServiceConfig.ServiceName);
                 var status = scr.Status;
                 return status.ToString();
             }

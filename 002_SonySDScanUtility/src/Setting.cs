@@ -3,6 +3,7 @@ namespace Sony.SDScanUtility
     using System;
     using System.IO;
     using System.Xml.Serialization;
+    using Sony.SDScanUtility.Config;
 
     #region SettingXml
 
@@ -111,11 +112,11 @@ namespace Sony.SDScanUtility
             // explicit nil element instead of being left out.
             this.ServerName = null;
             this.FileName = null;
-            // These defaults apply whenever the element is missing from the file: a timeout of
-            // 60000, 3 retries and an interval of 30000. The unit is not stated here.
-            this.TimeOut = 60000;
-            this.Retry = 3;
-            this.Interval = 30000;
+            // These defaults apply whenever the element is missing from the file: the timeout,
+            // retries and interval of SettingConfig.
+            this.TimeOut = SettingConfig.TimeOut;
+            this.Retry = SettingConfig.Retry;
+            this.Interval = SettingConfig.Interval;
         }
 
         /// <summary>

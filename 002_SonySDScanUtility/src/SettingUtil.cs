@@ -83,13 +83,13 @@ namespace Sony.SDScanUtility
         {
             SettingInfo info = new SettingInfo();
 
-            info.User.Popup = true;
-            info.User.AutoUpdateCheck = true;
-            info.Update.ServerName = " https://updates.example/sdscanutility/";
-            info.Update.FileName = "SDScanUtility_updinfo_win.xml";
-            info.Update.Interval = 30000;
-            info.Update.Retry = 3;
-            info.Update.TimeOut = 60000;
+            info.User.Popup = SettingConfig.Popup;
+            info.User.AutoUpdateCheck = SettingConfig.AutoUpdateCheck;
+            info.Update.ServerName = SettingConfig.ServerName;
+            info.Update.FileName = SettingConfig.FileName;
+            info.Update.Interval = SettingConfig.Interval;
+            info.Update.Retry = SettingConfig.Retry;
+            info.Update.TimeOut = SettingConfig.TimeOut;
 
             return SettingUtil.SaveSetting(info);
         }
@@ -134,7 +134,7 @@ namespace Sony.SDScanUtility
 		    {
 			    if(SettingUtil.CheckForSave(info))
 			    {
-				    SettingXml<SettingXmlForUpdateW> xml =  SettingInfo.GetSettingXml(2.0, info);
+				    SettingXml<SettingXmlForUpdateW> xml =  SettingInfo.GetSettingXml(SettingConfig.FileVersion, info);
 				    SettingUtil.Save(SettingConfig.GetSettingFilePath(), xml);
 				    ret = true;
 			    }
@@ -166,7 +166,7 @@ namespace Sony.SDScanUtility
             }
             else
             {
-                if (2.0 < xml.Version)
+                if (SettingConfig.FileVersion < xml.Version)
                 {
                     ret = false;
                     TraceLib.Error(TraceStringApplication.SettingUtil_XML_InvalidKey_Version);
@@ -194,7 +194,7 @@ namespace Sony.SDScanUtility
                     {
                         if (xml.Data.Update.ServerName == null)
                         {
-                            xml.Data.Update.ServerName = " https://updates.example/sdscanutility/";
+                            xml.Data.Update.ServerName = SettingConfig.ServerName;
                         }
                         if (xml.Data.Update.ServerName == string.Empty)
                         {
@@ -204,7 +204,7 @@ namespace Sony.SDScanUtility
 
                         if (xml.Data.Update.FileName == null)
                         {
-                            xml.Data.Update.FileName = "SDScanUtility_updinfo_win.xml";
+                            xml.Data.Update.FileName = SettingConfig.FileName;
                         }
                         if (xml.Data.Update.FileName == string.Empty)
                         {

@@ -99,7 +99,7 @@ namespace Sony.SDScanUtility
                     if ((LogMode & LogModeFile) != 0)
                     {
                         // ファイル名/出力先
-                        string OutputDirectory = System.IO.Path.Combine(TraceLibConfing.OutputDirectory, "MediaScanUtility");
+                        string OutputDirectory = System.IO.Path.Combine(TraceLibConfing.OutputDirectory, TraceLibConfing.DebugLogDirectory);
                         // The backup has to run before the listener opens the file; afterwards the
                         // open file could not be replaced.
                         string fileNameStr = string.Empty;
@@ -135,7 +135,7 @@ namespace Sony.SDScanUtility
                 // GetValue returns null when the key is missing and the unboxing cast then throws,
                 // so a missing key ends in the catch as Off; a value that is not a DWORD also
                 // throws.
-                LogMode = (int)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Sony Corporation\MediaScanUtility\Debug", RegistryRegistryMode, 0);
+                LogMode = (int)Registry.GetValue(TraceLibConfing.DebugLibRegistryKey, RegistryRegistryMode, LogModeOff);
             }
             catch (Exception)
             {
@@ -270,7 +270,7 @@ namespace Sony.SDScanUtility
                 string log_msg = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff") + " : " + System.Threading.Thread.CurrentThread.Name + "(" + System.Threading.Thread.CurrentThread.ManagedThreadId + "): " + Message;
                 // Writes only when one of the Mode bits is also set in LogMode; with the default
                 // Mode of 0 nothing is ever written.
-                System.Diagnostics.Trace.WriteLineIf((LogMode & Mode) != 0, log_msg);
+                System.Diagnostics.Trace.WriteLineIf((LogMode & Mode) != LogModeOff, log_msg);
             }
             catch (Exception)
             {
@@ -404,7 +404,7 @@ namespace Sony.SDScanUtility
 
                 // 保存先フォルダに
                 string dumpDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory)
-                                 + Path.DirectorySeparatorChar + "MediaScanUtility";
+                                 + Path.DirectorySeparatorChar + TraceLibConfing.DebugLogDirectory;
                 // フォルダが無かったら作成する
                 Directory.CreateDirectory(dumpDir);
 

@@ -27,7 +27,7 @@ namespace Sony.SDScanUtility
             if (!Win32Import.GetVolumeNameForVolumeMountPoint(drive + "\\", volumeNameBuffer, Win32Import.MAX_PATH))
             {
                 Win32LastError = Marshal.GetLastWin32Error();
-                TraceLib.Warn("SystemAPI GetVolumeNameForVolumeMountPoint Error : ", Win32LastError.ToString("X8"));
+                TraceLib.Warn(TraceStringService.SystemAPI_VolumeOpen_Error2, Win32LastError.ToString("X8"));
                 throw new SystemAPIException(ErrorReason.GetVolumeNameForVolumeMountPoint, Win32LastError);
             }
 
@@ -41,7 +41,7 @@ namespace Sony.SDScanUtility
             {
                 HandleV = IntPtr.Zero;
 
-                TraceLib.Warn("SystemAPI CreateFile(V) Error : ", Win32LastError.ToString("X8"));
+                TraceLib.Warn(TraceStringService.SystemAPI_VolumeOpen_Error1, Win32LastError.ToString("X8"));
                 throw new SystemAPIException(ErrorReason.CreateFileV, Win32LastError);
             }
             Win32LastError = 0;
@@ -63,7 +63,7 @@ namespace Sony.SDScanUtility
             {
                 HandleP = IntPtr.Zero;
 
-                TraceLib.Warn("SystemAPI CreateFile(P) Error : ", Win32LastError.ToString("X8"));
+                TraceLib.Warn(TraceStringService.SystemAPI_PhysicalDriveOpen_Error, Win32LastError.ToString("X8"));
 
                 throw new SystemAPIException(ErrorReason.CreateFileP, Win32LastError);
             }
@@ -88,7 +88,7 @@ namespace Sony.SDScanUtility
                     // rather than reading index 0.
                     if (extents.Extents.Length == 0)
                     {
-                        TraceLib.Warn("SystemAPI IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS1 Error");
+                        TraceLib.Warn(TraceStringService.SystemAPI_GetDriveNumverV_Error1);
                         throw new SystemAPIException(ErrorReason.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_1, Win32LastError);
                     }
                     deviceNumber = extents.Extents[0].DiskNumber.ToString();
@@ -96,7 +96,7 @@ namespace Sony.SDScanUtility
                 else
                 {
                     Win32LastError = Marshal.GetLastWin32Error();
-                    TraceLib.Warn("SystemAPI IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS2 Error : ", Win32LastError.ToString("X8"));
+                    TraceLib.Warn(TraceStringService.SystemAPI_GetDriveNumverV_Error2, Win32LastError.ToString("X8"));
 
                     throw new SystemAPIException(ErrorReason.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_2, Win32LastError);
                 }
@@ -136,7 +136,7 @@ namespace Sony.SDScanUtility
 
             if (!flag)
             {
-                TraceLib.Warn("SystemAPI CloseHandle(V) Error : ", Win32LastError.ToString("X8"));
+                TraceLib.Warn(TraceStringService.SystemAPI_VolumeClose_Error, Win32LastError.ToString("X8"));
 
                 throw new SystemAPIException(ErrorReason.CloseHandleV, Win32LastError);
             }
@@ -154,7 +154,7 @@ namespace Sony.SDScanUtility
             HandleP = IntPtr.Zero;
             if (!flag)
             {
-                TraceLib.Warn("SystemAPI CloseHandle(P) Error : ", Win32LastError.ToString("X8"));
+                TraceLib.Warn(TraceStringService.SystemAPI_PhysicalDriveClose_Error, Win32LastError.ToString("X8"));
 
                 throw new SystemAPIException(ErrorReason.CloseHandleP, Win32LastError);
             }
@@ -180,7 +180,7 @@ namespace Sony.SDScanUtility
             }
             if (!result)
             {
-                TraceLib.Warn("SystemAPI ReadFile Error : ", Win32LastError.ToString("X8"));
+                TraceLib.Warn(TraceStringService.SystemAPI_ReadFile_Error, Win32LastError.ToString("X8"));
 
                 throw new SystemAPIException(ErrorReason.ReadFile, Win32LastError);
             }
@@ -199,7 +199,7 @@ namespace Sony.SDScanUtility
             }
             if (!result)
             {
-                TraceLib.Warn("SystemAPI SetFilePointerEx Error : ", Win32LastError.ToString("X8"));
+                TraceLib.Warn(TraceStringService.SystemAPI_SetFilePointerEx_Error, Win32LastError.ToString("X8"));
 
                 throw new SystemAPIException(ErrorReason.SetFilePointerEx, Win32LastError);
             }
@@ -255,7 +255,7 @@ namespace Sony.SDScanUtility
                             return;
                         }
 
-                        TraceLib.Warn("SystemAPI DeviceIoControl Error : ", ioctlcode.ToString("X8"), Win32LastError.ToString("X8"));
+                        TraceLib.Warn(TraceStringService.SystemAPI_IOCTL_Error, ioctlcode.ToString("X8"), Win32LastError.ToString("X8"));
 
                         throw new DeviceIoControlException();
                     }

@@ -110,7 +110,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception e)
             {
-                TraceLib.Error("Failed to stop  Background task.");
+                TraceLib.Error(TraceStringApplication.BackgroundTask_StopException);
                 TraceLib.Error(e);
             }
         }
@@ -132,7 +132,7 @@ namespace Sony.SDScanUtility
         private void ProcessingOnThread()
         {
             // Start back ground process
-            TraceLib.Trace("Background task start.");
+            TraceLib.Trace(TraceStringApplication.BackgroundTask_TaskStart);
 
             try
             {
@@ -172,7 +172,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception e)
             {
-                TraceLib.Error("Exception occurred in Background task.");
+                TraceLib.Error(TraceStringApplication.BackgroundTask_TaskException);
                 TraceLib.Error(e);
                 // Rethrowing with "throw e" replaces the original stack trace. The outer catch in
                 // Start then shows the error and exits.
@@ -180,7 +180,7 @@ namespace Sony.SDScanUtility
             }
 
             // Background process end.
-            TraceLib.Trace("Background task end.");
+            TraceLib.Trace(TraceStringApplication.BackgroundTask_TaskEnd);
         }
 
         /// <summary>
@@ -240,10 +240,10 @@ namespace Sony.SDScanUtility
                         newData = MessageQueueInstance.Dequeue();
                         if (newData == null)
                         {
-                            TraceLib.Trace("There was no event in queue.");
+                            TraceLib.Trace(TraceStringApplication.BackgroundThread_No_Event);
                             continue;
                         }
-                        TraceLib.Trace(string.Format("Drive Event:{0}/{1}/{2}", newData.Drvie, newData.Insert, newData.CreatetionTime));
+                        TraceLib.Trace(string.Format(TraceStringApplication.BackgroundThread_MediaEvent, newData.Drvie, newData.Insert, newData.CreatetionTime));
 
                         if (OldData != null)
                         {

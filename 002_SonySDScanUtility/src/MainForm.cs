@@ -71,7 +71,7 @@ namespace Sony.SDScanUtility
             catch (Exception exp)
             {
                 // 失敗
-                TraceLib.Error("[Main]Exception occurred in meida information update.");
+                TraceLib.Error(TraceStringApplication.MainForm_UpdateMediaInformation);
                 TraceLib.Error(exp);
             }
         }
@@ -141,7 +141,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception exp)
             {
-                TraceLib.Error("[Main]Exception occurred in CheckedChanged event.");
+                TraceLib.Error(TraceStringApplication.MainForm_AutomaticNotificationCheckBox_CheckedChanged_Exception);
                 TraceLib.Error(exp);
             }
         }
@@ -160,7 +160,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception exp)
             {
-                TraceLib.Error("[Main]Exception occurred in exit event.");
+                TraceLib.Error(TraceStringApplication.MainForm_exitMenuItem_Click_Exception);
                 TraceLib.Error(exp);
             }
         }
@@ -180,7 +180,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception exp)
             {
-                TraceLib.Error("[Main]Exception occurred in help event.");
+                TraceLib.Error(TraceStringApplication.MainForm_howtouseMenuItem_Click_Exception);
                 TraceLib.Error(exp);
             }
         }
@@ -195,7 +195,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception exp)
             {
-                TraceLib.Error("[Main]Exception occurred in manual update event.");
+                TraceLib.Error(TraceStringApplication.MainForm_manualupdateMenuItem_Click_Exception);
                 TraceLib.Error(exp);
             }
         }
@@ -211,7 +211,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception exp)
             {
-                TraceLib.Error("[Main]Exception occurred in automatic update event.");
+                TraceLib.Error(TraceStringApplication.MainForm_autoupdateMenuItem_Click_Exception);
                 TraceLib.Error(exp);
             }
         }
@@ -232,7 +232,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception exp)
             {
-                TraceLib.Error("[Main]Exception occurred in version event.");
+                TraceLib.Error(TraceStringApplication.MainForm_aboutMenuItem_Click_Exception);
                 TraceLib.Error(exp);
             }
         }

@@ -109,7 +109,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception e)
             {
-                TraceLib.Error("Exception occurred in the ShowMainForm.");
+                TraceLib.Error(TraceStringApplication.MainFormController_ShowMainForm);
                 TraceLib.Error(e);
                 throw e;
             }
@@ -171,7 +171,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception e)
             {
-                TraceLib.Error("Exception occurred in the CloseMainForm.");
+                TraceLib.Error(TraceStringApplication.MainFormController_CloseMainForm);
                 TraceLib.Error(e);
             }
         }
@@ -193,7 +193,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception e)
             {
-                TraceLib.Error("Exception occurred in the UpdateMediaInformation.");
+                TraceLib.Error(TraceStringApplication.MainFormController_UpdateMediaInformation);
                 TraceLib.Error(e);
                 throw e;
             }
@@ -224,7 +224,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception e)
             {
-                TraceLib.Error("Exception occurred in the GetStatus.");
+                TraceLib.Error(TraceStringApplication.MainFormController_GetStatus);
                 TraceLib.Error(e);
             }
 

@@ -419,7 +419,7 @@ namespace Sony.SDScanUtility
         {
             try
             {
-                TraceLib.Debug("DriveCheck start.");
+                TraceLib.Debug(TraceStringApplication.DriveCheck_Start);
 
                 //ストップウォッチ取得
                 var watch = Stopwatch.StartNew();
@@ -460,7 +460,7 @@ namespace Sony.SDScanUtility
                         this.DriveList[drive[0]] = info;
                         HideFormController.Instance.UpdateTaskTaryIcon(this.DriveList);
                         MainFormController.Instance.UpdateMediaInformation(this.DriveList);
-                        TraceLib.Error("An error occurred(Cancel) while getting media information.");
+                        TraceLib.Error(TraceStringApplication.MediaCheck_ErrorMessage3);
                     }
                 }
 
@@ -481,7 +481,7 @@ namespace Sony.SDScanUtility
             }
             catch (ServiceStopException)
             {
-                TraceLib.Error("An error occurred(Service) while getting media information.");
+                TraceLib.Error(TraceStringApplication.MediaCheck_ErrorMessage2);
                 // DoWork runs on the worker thread, so the message box is marshalled onto the
                 // hidden form's thread. Invoke waits until the box is closed, and only then does
                 // the application exit.
@@ -496,7 +496,7 @@ namespace Sony.SDScanUtility
             }
             catch (Exception exception)
             {
-                TraceLib.Error("An error occurred(Other) while getting media information.");
+                TraceLib.Error(TraceStringApplication.MediaCheck_ErrorMessage1);
                 TraceLib.Error(exception);
                 // Rethrown so the BackgroundWorker puts it in e.Error. DriveCheck_Completed then
                 // skips showing the main form.
@@ -504,7 +504,7 @@ namespace Sony.SDScanUtility
             }
             finally
             {
-                TraceLib.Debug("DriveCheck end.");
+                TraceLib.Debug(TraceStringApplication.DriveCheck_End);
             }
         }
 
@@ -547,7 +547,7 @@ namespace Sony.SDScanUtility
             {
                 //例外投げるよ
                 //timeout
-                TraceLib.Error("Could not check the service startup.");
+                TraceLib.Error(TraceStringApplication.ServiceCheck_ErrorMessage1);
                 throw new ServiceStopException();
             }
         }
@@ -566,7 +566,7 @@ namespace Sony.SDScanUtility
 
             if (!ServiceIF.Instance.IsServiceEnabled())
             {
-                TraceLib.Error("Servce check error happend before sending command.");
+                TraceLib.Error(TraceStringApplication.ServiceRequest_ErrorMessage1);
                 throw new ServiceStopException();
             }
 
@@ -584,14 +584,14 @@ namespace Sony.SDScanUtility
                 if (ServiceIF.Instance.GetScsiInquiry(driveName, data, 10, this.IsCancelForDrive, sender) != ServiceIF.SendCmdStutus.OK)
                 {
                     //ServiceIFクラスで既に例外を補足しているはず
-                    TraceLib.Error("Command sennding error.");
+                    TraceLib.Error(TraceStringApplication.ServiceRequest_ErrorMessage2);
                     // does not throw exception
                 }
                 else
                 {
                     if (data.Status != ErrorReason.Success)
                     {
-                        TraceLib.Error("The service returned an error.");
+                        TraceLib.Error(TraceStringApplication.ServiceRequest_ErrorMessage3);
                         // does not throw exception
                     }
                     //リムーバブルメディアが存在しない、もしくは特殊な事情でWin32Api.CreateFileされない
@@ -649,7 +649,7 @@ namespace Sony.SDScanUtility
                     if (retvalMedia != ServiceIF.SendCmdStutus.OK)
                     {
                         //ServiceIFクラスで既に例外を補足しているはず
-                        TraceLib.Error("Command sennding error.");
+                        TraceLib.Error(TraceStringApplication.ServiceRequest_ErrorMessage2);
                         // does not throw exception
                     }
                     else
@@ -664,13 +664,13 @@ namespace Sony.SDScanUtility
                                 if (ServiceIF.Instance.GetMediaInformation(driveName, data, 10, this.IsCancelForDrive, sender) != ServiceIF.SendCmdStutus.OK)
                                 {
                                     //ServiceIFクラスで既に例外を補足しているはず
-                                    TraceLib.Error("Command sennding error.");
+                                    TraceLib.Error(TraceStringApplication.ServiceRequest_ErrorMessage2);
                                     // does not throw exception
                                 }
                             }
                             if (data.Status != ErrorReason.Success)
                             {
-                                TraceLib.Error("The service returned an error.");
+                                TraceLib.Error(TraceStringApplication.ServiceRequest_ErrorMessage3);
                                 // does not throw exception
                             }
                             else
@@ -759,7 +759,7 @@ namespace Sony.SDScanUtility
             BackgroundWorker worker = (BackgroundWorker)sender;
             if (true == worker.CancellationPending)
             {
-                TraceLib.Error("Service check canceled.");
+                TraceLib.Error(TraceStringApplication.ServiceCheck_Canceld);
                 throw new ServiceStopException();
             }
             return;
@@ -776,7 +776,7 @@ namespace Sony.SDScanUtility
             BackgroundWorker worker = (BackgroundWorker)sender;
             if (true == worker.CancellationPending)
             {
-                TraceLib.Error("Getting media information canceled.");
+                TraceLib.Error(TraceStringApplication.MediaCheck_Canceld);
                 throw new ApplicationCanceledOnProgressException();
             }
             return;

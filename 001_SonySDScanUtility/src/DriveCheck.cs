@@ -51,8 +51,7 @@ namespace Sony.SDScanUtility
                 bool flg = false;
                 foreach(Type t in DriveCheckLsit)
                 {
-                    object p = Activator.CreateInstance(t, (object)FileDataList);
-                    DriveCheckObj = (DriveCheckBase)p;
+                    DriveCheckObj = (DriveCheckBase)Activator.CreateInstance(t, (object)FileDataList);
 
                     flg = DriveCheckObj.IsSupport(Param.CommandID);
                     if (flg == true)

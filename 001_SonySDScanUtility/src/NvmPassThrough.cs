@@ -88,7 +88,7 @@ namespace Sony.SDScanUtility
                 catch (Exception exc)
                 {
                     TraceLib.Error(exc);
-                    reason = (ErrorReason)ErrorReason.Unknown;
+                    reason = ErrorReason.Unknown;
                 }
                 BitConverter.GetBytes((UInt64)reason).CopyTo(FileDataList[MemoryMappedFileInfo.MboxDataArea_ResultOffset], 0);
                 BitConverter.GetBytes((UInt64)win32LastError).CopyTo(FileDataList[MemoryMappedFileInfo.MboxDataArea_ResultOffset], 8);

@@ -130,8 +130,7 @@ namespace Sony.SDScanUtility
 
                     if (cmdAdhod.o == null || cmdAdhod.r == false)
                     {
-                        object p = Activator.CreateInstance(cmdAdhod.t, (object)MMFLib.MMFDataList);
-                        cmdAdhod.o = (CustumCommandBase)p;
+                        cmdAdhod.o = (CustumCommandBase)Activator.CreateInstance(cmdAdhod.t, (object)MMFLib.MMFDataList);
                     }
 
                     targetInstance = cmdAdhod.o;

@@ -37,7 +37,7 @@ namespace Sony.SDScanUtility
             Win32LastError = Marshal.GetLastWin32Error();
             // CreateFile signals failure with INVALID_HANDLE_VALUE (-1); ToInt32 throws on a
             // 64-bit handle beyond the 32-bit range.
-            if ((HandleV == IntPtr.Zero) || (((IntPtr)HandleV).ToInt32() == -1))
+            if ((HandleV == IntPtr.Zero) || (HandleV.ToInt32() == -1))
             {
                 HandleV = IntPtr.Zero;
 
@@ -59,7 +59,7 @@ namespace Sony.SDScanUtility
             Win32LastError = 0;
             HandleP = Win32Import.CreateFile(sPhysicalName, Win32Import.GENERIC_READ | Win32Import.GENERIC_WRITE, Win32Import.FILE_SHARE_READ | Win32Import.FILE_SHARE_WRITE, 0, Win32Import.OPEN_EXISTING, 0x20000000, (IntPtr)0);
             Win32LastError = Marshal.GetLastWin32Error();
-            if ((HandleP == IntPtr.Zero) || (((IntPtr)HandleP).ToInt32() == -1))
+            if ((HandleP == IntPtr.Zero) || (HandleP.ToInt32() == -1))
             {
                 HandleP = IntPtr.Zero;
 

@@ -67,8 +67,6 @@ namespace Sony.SDScanUtility
                     if ((LogMode & LogModeFile) != 0)
                     {
                         string logdir = Path.Combine(TraceLibConfing.OutputDirectory, TraceLibConfing.DebugLogDirectory);
-                        fileNameP = String.Empty;
-
                         fileNameP = logdir + Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension1;
 
                         fileNameB = logdir + Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension2;
@@ -77,10 +75,8 @@ namespace Sony.SDScanUtility
                         // can still be moved or replaced.
                         FileBackup(fileNameP, fileNameB);
 
-                        string outputFileName = fileNameP;
-
                         CreateDirectory(logdir);
-                        TextWriterTraceListener listner = new TextWriterTraceListener(outputFileName);
+                        TextWriterTraceListener listner = new TextWriterTraceListener(fileNameP);
                         System.Diagnostics.Trace.Listeners.Add(listner);
                     }
 
@@ -112,7 +108,7 @@ namespace Sony.SDScanUtility
         {
             try
             {
-                DirectoryInfo di = Directory.CreateDirectory(dir);
+                Directory.CreateDirectory(dir);
             }
             catch
             {

@@ -75,23 +75,23 @@ namespace Sony.SDScanUtility
 		{
 			DriveNameLabel.BackColor = SystemColors.Window;
 			ModelNameLabel.BackColor = SystemColors.Window;
-			StartButton.Image = (Image)Resources.ico_diagnosis_normal;
-			MediaPictureBox.Image = (Image)Resources.ico_device_icon;
+			StartButton.Image = Resources.ico_diagnosis_normal;
+			MediaPictureBox.Image = Resources.ico_device_icon;
 		}
 
 		private void StartButton_MouseEnter(object sender, EventArgs e)
 		{
-			StartButton.Image = (Image)Resources.ico_diagnosis_hover;
+			StartButton.Image = Resources.ico_diagnosis_hover;
 		}
 
 		private void StartButton_MouseLeave(object sender, EventArgs e)
 		{
-			StartButton.Image = (Image)Resources.ico_diagnosis_normal;
+			StartButton.Image = Resources.ico_diagnosis_normal;
 		}
 
 		private void StartButton_MouseDown(object sender, MouseEventArgs e)
 		{
-			StartButton.Image = (Image)Resources.ico_diagnosis_pressed;
+			StartButton.Image = Resources.ico_diagnosis_pressed;
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace Sony.SDScanUtility
 		/// </summary>
 		private void StartButton_MouseUp(object sender, MouseEventArgs e)
 		{
-			StartButton.Image = (Image)Resources.ico_diagnosis_normal;
+			StartButton.Image = Resources.ico_diagnosis_normal;
 		}
 
 		/// <summary>
@@ -167,7 +167,7 @@ namespace Sony.SDScanUtility
 			StartButton.FlatAppearance.MouseOverBackColor = System.Drawing.Color.Transparent;
 			StartButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			StartButton.ForeColor = System.Drawing.SystemColors.Window;
-			StartButton.Image = (System.Drawing.Image)Sony.SDScanUtility.Properties.Resources.ico_diagnosis_normal;
+			StartButton.Image = Sony.SDScanUtility.Properties.Resources.ico_diagnosis_normal;
 			StartButton.Location = new System.Drawing.Point(422, 21);
 			StartButton.Margin = new System.Windows.Forms.Padding(0, 0, 0, 0);
 			StartButton.Name = "StartButton";

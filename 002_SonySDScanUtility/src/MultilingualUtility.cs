@@ -123,11 +123,11 @@ namespace Sony.SDScanUtility
             string[] array = null;
             
 
-            if (Win32Import.GetUserPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, null, ref languageBufferSize)) {
+            if (Win32Import.GetUserPreferredUILanguages(Win32Import.MUI_LANGUAGE_NAME, out languageCount, null, ref languageBufferSize)) {
 
                 // Success, first attempt.
                 buffer = new char[languageBufferSize];     // Set capacity
-                if (Win32Import.GetUserPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, buffer, ref languageBufferSize)) {
+                if (Win32Import.GetUserPreferredUILanguages(Win32Import.MUI_LANGUAGE_NAME, out languageCount, buffer, ref languageBufferSize)) {
 
                     // Success: the languages, each ended by a null, and a null after the last.
                     array = new string(buffer).TrimEnd('\0').Split('\0');
@@ -158,11 +158,11 @@ namespace Sony.SDScanUtility
             uint languageBufferSize = 0;    // in/out, 0:get number of languages / other:the size of the buffer to be used for receiving the list
             string[] array = null;
 
-            if (Win32Import.GetSystemPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, null, ref languageBufferSize)) {
+            if (Win32Import.GetSystemPreferredUILanguages(Win32Import.MUI_LANGUAGE_NAME, out languageCount, null, ref languageBufferSize)) {
 
                 // Success, first attempt.
                 buffer = new char[languageBufferSize];     // Set capacity
-                if (Win32Import.GetSystemPreferredUILanguages((uint)(Win32Import.MUI_LANGUAGE_NAME), out languageCount, buffer, ref languageBufferSize)) {
+                if (Win32Import.GetSystemPreferredUILanguages(Win32Import.MUI_LANGUAGE_NAME, out languageCount, buffer, ref languageBufferSize)) {
 
                     // Success: the languages, each ended by a null, and a null after the last.
                     array = new string(buffer).TrimEnd('\0').Split('\0');

@@ -207,8 +207,6 @@ namespace Sony.SDScanUtility
         /// </summary>
         private byte[] CreateDataForDriveCheck1(object o)
         {
-            DriveCheckCommandParam1 param = (DriveCheckCommandParam1)o;
-
             // 送信データ作成
             // 送信データは4096バイトとする
             byte[] cmd_buffer = new byte[MemoryMappedFileConfig.DataArea1Size];
@@ -223,8 +221,6 @@ namespace Sony.SDScanUtility
 
         private byte[] CreateDataForNvme(object o)
         {
-            DriveCheckCommandParam1 param = (DriveCheckCommandParam1)o;
-
             // 送信データ作成
             // 送信データは4096バイトとする
             byte[] cmd_buffer = new byte[MemoryMappedFileConfig.DataArea1Size];
@@ -239,8 +235,6 @@ namespace Sony.SDScanUtility
 
         private byte[] CreateDataForScsiInquiry(object o)
         {
-            DriveCheckCommandParam1 param = (DriveCheckCommandParam1)o;
-
             // 送信データ作成
             // 送信データは4096バイトとする
             byte[] cmd_buffer = new byte[MemoryMappedFileConfig.DataArea1Size];
@@ -308,22 +302,22 @@ namespace Sony.SDScanUtility
                 // Repeats the value already set above.
                 dataSFG.SignatureData = System.Text.Encoding.ASCII.GetString(buffer2, 0, ReadSDSigunatureCommandInfo.LengthCharacterCode).TrimEnd('\0');
                 // ※Vista 非対応（製品名が取得出来るのはVer.1.01以降。0xC0番地 から16バイト参照する）
-                if ((buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName)] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 1] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 2] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 3] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 4] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 5] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 6] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 7] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 8] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 9] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 10] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 11] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 12] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 13] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 14] == 0xFF) &&
-                    (buffer2[(int)(ReadSDSigunatureCommandInfo.Data4OffsetProductName) + 15] == 0xFF))
+                if ((buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 1] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 2] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 3] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 4] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 5] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 6] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 7] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 8] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 9] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 10] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 11] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 12] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 13] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 14] == 0xFF) &&
+                    (buffer2[ReadSDSigunatureCommandInfo.Data4OffsetProductName + 15] == 0xFF))
                 {
                     // All 16 bytes at 0xFF mean that no product name is stored.
                     dataSFG.ProductName = String.Empty;
@@ -331,7 +325,7 @@ namespace Sony.SDScanUtility
                 else
                 {
                     // Ver.1.01以前の場合はorg.0xC0番地からとなってしまうので、合わせて修正
-                    dataSFG.ProductName = System.Text.Encoding.ASCII.GetString(buffer2, (int)ReadSDSigunatureCommandInfo.Data4OffsetProductName, (int)ReadSDSigunatureCommandInfo.Data4SizeProductName).TrimEnd('\0');
+                    dataSFG.ProductName = System.Text.Encoding.ASCII.GetString(buffer2, ReadSDSigunatureCommandInfo.Data4OffsetProductName, ReadSDSigunatureCommandInfo.Data4SizeProductName).TrimEnd('\0');
                 }
             }
             else
@@ -381,7 +375,7 @@ namespace Sony.SDScanUtility
             // The MSB and LSB come from separate offsets; for example 0x10 and 0x4F give 0x104F.
             dataSFG.SubsystemVendorID = (UInt16)(((buffer2[DriveCheckInfo.CommandInfo.Data2OffsetMsbSubsystemVendorID]) << 8) | buffer2[DriveCheckInfo.CommandInfo.Data2OffsetLsbSubsystemVendorID]);
             // Only trailing NULs are removed; padding spaces are kept.
-            dataSFG.ProductName = System.Text.Encoding.ASCII.GetString(buffer2, (int)ReadNVMeCommandInfo.Data4OffsetProductName, (int)ReadNVMeCommandInfo.Data4SizeProductName).TrimEnd('\0');
+            dataSFG.ProductName = System.Text.Encoding.ASCII.GetString(buffer2, ReadNVMeCommandInfo.Data4OffsetProductName, ReadNVMeCommandInfo.Data4SizeProductName).TrimEnd('\0');
 
             // 送信バッファ
             ((MediaInformationData)o1).Data = dataSFG;

@@ -102,18 +102,15 @@ namespace Sony.SDScanUtility
                         string OutputDirectory = System.IO.Path.Combine(TraceLibConfing.OutputDirectory, TraceLibConfing.DebugLogDirectory);
                         // The backup has to run before the listener opens the file; afterwards the
                         // open file could not be replaced.
-                        string fileNameStr = string.Empty;
-
-                        fileNameStr = OutputDirectory + System.IO.Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension1;
+                        string fileNameStr = OutputDirectory + System.IO.Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension1;
                         string bkupfileNameStr = OutputDirectory + System.IO.Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension2;
                         FileBackup(fileNameStr, bkupfileNameStr);
 
                         // アウトプット
-                        string fileName = fileNameStr;
                         // The directory is created before the listener is built so that the file
                         // can be opened on first use.
                         CreateDirectory(OutputDirectory);
-                        TextWriterTraceListener series = new TextWriterTraceListener(fileName);
+                        TextWriterTraceListener series = new TextWriterTraceListener(fileNameStr);
                         System.Diagnostics.Trace.Listeners.Add(series);
                     }
                     // Each line is flushed at once, so a crash still leaves the log complete up to

@@ -11,7 +11,7 @@ namespace Sony.SDScanUtility
     {
         private const string CompanyFolder = "Sony Corporation";
         private const string ApplicationDataFolder = "MediaScanUtility";
-        public static string GettApplicationDataFolderPath()
+        public static string GetApplicationDataFolderPath()
         {
             // Builds the shared data folder under CommonApplicationData, so the path is the same
             // for every user account; the trace marker files are looked up here.

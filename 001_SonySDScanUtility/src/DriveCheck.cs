@@ -8,7 +8,7 @@ namespace Sony.SDScanUtility
         private bool _StopRequest = false;
         public const int MinCommandNo = DriveInfo.DriveNo1;
         public const int MaxCommandNo = DriveInfo.DriveNo26;
-        Type[] DriveCheckLsit = new Type[] {typeof(ScsiInquiry), typeof(NvmPassThrough), typeof(SDSignature) };
+        Type[] DriveCheckList = new Type[] {typeof(ScsiInquiry), typeof(NvmPassThrough), typeof(SDSignature) };
 
         DriveCheckBase DriveCheckObj;
         public override bool StopRequest
@@ -49,7 +49,7 @@ namespace Sony.SDScanUtility
                 DriveCheckCommandParam1 Param = new DriveCheckCommandParam1(this.FileDataList[MemoryMappedFileInfo.MboxDataArea_CommandParam1]);
 
                 bool flg = false;
-                foreach(Type t in DriveCheckLsit)
+                foreach(Type t in DriveCheckList)
                 {
                     DriveCheckObj = (DriveCheckBase)Activator.CreateInstance(t, (object)FileDataList);
 
@@ -86,7 +86,7 @@ namespace Sony.SDScanUtility
 
         private void ParamCheck()
         {
-           if ((Vesion < DriveCheckCommandInfo.SupportMinVersion) || (Vesion > DriveCheckCommandInfo.SupportMaxVersion))
+           if ((Version < DriveCheckCommandInfo.SupportMinVersion) || (Version > DriveCheckCommandInfo.SupportMaxVersion))
             {
                 throw new ArgumentException();
             }
@@ -100,7 +100,7 @@ namespace Sony.SDScanUtility
             }
         }
 
-        public ulong Vesion
+        public ulong Version
         {
             get
             {

@@ -101,13 +101,13 @@ namespace Sony.SDScanUtility
         {
             try
             {
-                TraceLib.Trace(TraceStringService.OnStopt_Start);
+                TraceLib.Trace(TraceStringService.OnStop_Start);
                 DeInitialize();
                 TraceLib.Trace(TraceStringService.OnStop_End);
             }
             catch (Exception e)
             {
-                TraceLib.Error(TraceStringService.OnCustomOnStop_Exception);
+                TraceLib.Error(TraceStringService.OnStop_Exception);
                 TraceLib.Error(e);
                 throw e;
             }
@@ -126,22 +126,22 @@ namespace Sony.SDScanUtility
                 CustumCommandBase targetInstance = null;
                 for (int i = 0; i < CommandTypeList.Length; i++)
                 {
-                    ref CommandType cmdAdhod = ref CommandTypeList[i];
+                    ref CommandType cmd = ref CommandTypeList[i];
 
-                    if (cmdAdhod.o == null || cmdAdhod.r == false)
+                    if (cmd.o == null || cmd.r == false)
                     {
-                        cmdAdhod.o = (CustumCommandBase)Activator.CreateInstance(cmdAdhod.t, (object)MMFLib.MMFDataList);
+                        cmd.o = (CustumCommandBase)Activator.CreateInstance(cmd.t, (object)MMFLib.MMFDataList);
                     }
 
-                    targetInstance = cmdAdhod.o;
-                    flg = cmdAdhod.o.IsSupport(command);
+                    targetInstance = cmd.o;
+                    flg = cmd.o.IsSupport(command);
                     if (flg)
                     {
                         if (targetInstance != null)
                         {
                             targetInstance.StopRequest = false;
                         }
-                        cmdAdhod.o = targetInstance;
+                        cmd.o = targetInstance;
                         break;
                     }
                 }

@@ -54,7 +54,7 @@ namespace Sony.SDScanUtility
 
             // The physical drive number comes from the first extent of the volume, so HandleV must
             // already be open.
-            GetDriveNumverV(ref deviceNumber);
+            GetDriveNumberV(ref deviceNumber);
             sPhysicalName += deviceNumber;
             Win32LastError = 0;
             HandleP = Win32Import.CreateFile(sPhysicalName, Win32Import.GENERIC_READ | Win32Import.GENERIC_WRITE, Win32Import.FILE_SHARE_READ | Win32Import.FILE_SHARE_WRITE, 0, Win32Import.OPEN_EXISTING, 0x20000000, (IntPtr)0);
@@ -71,7 +71,7 @@ namespace Sony.SDScanUtility
         }
 
 
-        protected void GetDriveNumverV(ref String deviceNumber)
+        protected void GetDriveNumberV(ref String deviceNumber)
         {
             int returned = 0;
             Win32Import.VOLUME_DISK_EXTENTS extents = new Win32Import.VOLUME_DISK_EXTENTS();
@@ -88,7 +88,7 @@ namespace Sony.SDScanUtility
                     // rather than reading index 0.
                     if (extents.Extents.Length == 0)
                     {
-                        TraceLib.Warn(TraceStringService.SystemAPI_GetDriveNumverV_Error1);
+                        TraceLib.Warn(TraceStringService.SystemAPI_GetDriveNumberV_Error1);
                         throw new SystemAPIException(ErrorReason.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_1, Win32LastError);
                     }
                     deviceNumber = extents.Extents[0].DiskNumber.ToString();
@@ -96,7 +96,7 @@ namespace Sony.SDScanUtility
                 else
                 {
                     Win32LastError = Marshal.GetLastWin32Error();
-                    TraceLib.Warn(TraceStringService.SystemAPI_GetDriveNumverV_Error2, Win32LastError.ToString("X8"));
+                    TraceLib.Warn(TraceStringService.SystemAPI_GetDriveNumberV_Error2, Win32LastError.ToString("X8"));
 
                     throw new SystemAPIException(ErrorReason.DeviceIoControl_IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS_2, Win32LastError);
                 }

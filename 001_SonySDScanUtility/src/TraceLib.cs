@@ -24,7 +24,7 @@ namespace Sony.SDScanUtility
         private const string RegistryRegistryMode = "DebugLogMode";
         private const string TraceFileName = "MediaScanUtilityTraceLogOutput.txt";
         private const string DebugFileName = "MediaScanUtilityDebugLogOutput.txt";
-        private const string OutputFileNamePRefix = "MediaScanUtility_";
+        private const string OutputFileNamePrefix = "MediaScanUtility_";
         private const string OutputFileNameExtension1 = ".txt";
         private const string OutputFileNameExtension2 = ".bk.txt";
         private const long MaxFileSize = 1024 * 512; // 1024x512:0.5MB
@@ -67,17 +67,17 @@ namespace Sony.SDScanUtility
                     if ((LogMode & LogModeFile) != 0)
                     {
                         string logdir = Path.Combine(TraceLibConfing.OutputDirectory, TraceLibConfing.DebugLogDirectory);
-                        fileNameP = logdir + Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension1;
+                        fileNameP = logdir + Path.DirectorySeparatorChar + OutputFileNamePrefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension1;
 
-                        fileNameB = logdir + Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension2;
+                        fileNameB = logdir + Path.DirectorySeparatorChar + OutputFileNamePrefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension2;
 
                         // The backup runs before the listener opens the file, so the current log
                         // can still be moved or replaced.
                         FileBackup(fileNameP, fileNameB);
 
                         CreateDirectory(logdir);
-                        TextWriterTraceListener listner = new TextWriterTraceListener(fileNameP);
-                        System.Diagnostics.Trace.Listeners.Add(listner);
+                        TextWriterTraceListener listener = new TextWriterTraceListener(fileNameP);
+                        System.Diagnostics.Trace.Listeners.Add(listener);
                     }
 
                     // AutoFlush writes each line at once, so a crash or service stop loses no
@@ -155,12 +155,12 @@ namespace Sony.SDScanUtility
         {
             try
             {
-                if (File.Exists(System.IO.Path.Combine(CommonPath.GettApplicationDataFolderPath(), TraceFileName)))
+                if (File.Exists(System.IO.Path.Combine(CommonPath.GetApplicationDataFolderPath(), TraceFileName)))
                 {
                     LogMode = LogMode | LogModeFile | LogModeInfo0 | LogModeTrace0 | LogModeWarn0 | LogModeError0;
                 }
 
-                if (File.Exists(System.IO.Path.Combine(CommonPath.GettApplicationDataFolderPath(), DebugFileName)))
+                if (File.Exists(System.IO.Path.Combine(CommonPath.GetApplicationDataFolderPath(), DebugFileName)))
                 {
                     LogMode = LogMode | LogModeFile | LogModeInfo0 | LogModeTrace0 | LogModeWarn0 | LogModeError0 | LogModeDebug0;
                 }

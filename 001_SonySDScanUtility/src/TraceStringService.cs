@@ -12,9 +12,9 @@ namespace Sony.SDScanUtility
         public const string OnStart_End = "OnStart End.";
         public const string OnStart_Exception = "OnStart Exception.";
 
-        public const string OnStopt_Start = "OnStop Start.";
+        public const string OnStop_Start = "OnStop Start.";
         public const string OnStop_End = "OnStop End.";
-        public const string OnCustomOnStop_Exception = "OnStop Exception.";
+        public const string OnStop_Exception = "OnStop Exception.";
 
         public const string OnCustomCommand_Start = "OnCustomCommand Start.";
         public const string OnCustomCommand_End = "OnCustomCommand End.";
@@ -77,8 +77,8 @@ namespace Sony.SDScanUtility
 
         public const string SystemAPI_PhysicalDriveOpen_Error = "SystemAPI CreateFile(P) Error : ";
 
-        public const string SystemAPI_GetDriveNumverV_Error1 = "SystemAPI IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS1 Error";
-        public const string SystemAPI_GetDriveNumverV_Error2 = "SystemAPI IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS2 Error : ";
+        public const string SystemAPI_GetDriveNumberV_Error1 = "SystemAPI IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS1 Error";
+        public const string SystemAPI_GetDriveNumberV_Error2 = "SystemAPI IOCTL_VOLUME_GET_VOLUME_DISK_EXTENTS2 Error : ";
 
         public const string SystemAPI_VolumeClose_Error = "SystemAPI CloseHandle(V) Error : ";
 

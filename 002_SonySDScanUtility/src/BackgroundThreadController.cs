@@ -140,7 +140,7 @@ namespace Sony.SDScanUtility
                 ServiceRunning = ServiceIF.Instance.IsServiceEnabled();
 
                 // Init try icon.
-                HideFormController.Instance.UpdateTaskTaryIcon(null);
+                HideFormController.Instance.UpdateTaskTrayIcon(null);
 
                 // Get Drive 
                 List<DriveInfo> driveInfos = DriveInfo.GetDrives().Where(drive => drive.DriveType != DriveType.CDRom && drive.DriveType != DriveType.Network).ToList();
@@ -243,7 +243,7 @@ namespace Sony.SDScanUtility
                             TraceLib.Trace(TraceStringApplication.BackgroundThread_No_Event);
                             continue;
                         }
-                        TraceLib.Trace(string.Format(TraceStringApplication.BackgroundThread_MediaEvent, newData.Drvie, newData.Insert, newData.CreatetionTime));
+                        TraceLib.Trace(string.Format(TraceStringApplication.BackgroundThread_MediaEvent, newData.Drive, newData.Insert, newData.CreationTime));
 
                         if (OldData != null)
                         {
@@ -251,7 +251,7 @@ namespace Sony.SDScanUtility
                             // direction, created at most 1 second after the previous one, is
                             // ignored. The reference time still moves forward, so a steady stream
                             // of repeats stays suppressed.
-                            if (((newData.CreatetionTime - OldData.CreatetionTime).TotalSeconds <= 1) && OldData.Drvie == newData.Drvie && OldData.Insert == newData.Insert)
+                            if (((newData.CreationTime - OldData.CreationTime).TotalSeconds <= 1) && OldData.Drive == newData.Drive && OldData.Insert == newData.Insert)
                             {
                                 OldData = new MessageData(newData);
                                 continue;
@@ -265,17 +265,17 @@ namespace Sony.SDScanUtility
                             // Otherwise a scan runs silently.
                             if (MainFormController.Instance.GetStatus() == MainFormController.ShowStatus.Shown)
                             {
-                                DriveInfo driveInfo = System.IO.DriveInfo.GetDrives().FirstOrDefault(drive => drive.Name.StartsWith(newData.Drvie, true, System.Globalization.CultureInfo.CurrentCulture));
+                                DriveInfo driveInfo = System.IO.DriveInfo.GetDrives().FirstOrDefault(drive => drive.Name.StartsWith(newData.Drive, true, System.Globalization.CultureInfo.CurrentCulture));
                                 if (driveInfo != null && driveInfo.DriveType != DriveType.CDRom && driveInfo.DriveType != DriveType.Network)
                                 {
                                     // Get media information under progress.
-                                    MediaInformationUtil.Instance.RunWithProgress(newData.Drvie, MainFormController.Instance.MainFormInstance);
+                                    MediaInformationUtil.Instance.RunWithProgress(newData.Drive, MainFormController.Instance.MainFormInstance);
                                 }
                             }
                             else if (MainFormController.Instance.GetStatus() != MainFormController.ShowStatus.Progress)
                             {
                                 // Get media information.
-                                MediaInformationUtil.Instance.RunWithoutProgress(new List<string> { newData.Drvie }, false);
+                                MediaInformationUtil.Instance.RunWithoutProgress(new List<string> { newData.Drive }, false);
                             }
                         }
                         else
@@ -285,15 +285,15 @@ namespace Sony.SDScanUtility
 
                             // Only the first character of the drive name is used as the key,
                             // matching the char keys of DriveList.
-                            if (driveList.ContainsKey(newData.Drvie[0]))
+                            if (driveList.ContainsKey(newData.Drive[0]))
                             {
                                 // Clear list.
                                 MediaInformationUtil.Instance.Data = null;
 
-                                driveList.Remove(newData.Drvie[0]);
+                                driveList.Remove(newData.Drive[0]);
 
                                 // Update tast-tray UI.
-                                HideFormController.Instance.UpdateTaskTaryIcon(driveList);
+                                HideFormController.Instance.UpdateTaskTrayIcon(driveList);
 
                                 // When this event occurred, Media information is shown.
                                 // Update it.

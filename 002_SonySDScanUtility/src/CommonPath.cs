@@ -19,7 +19,7 @@ namespace Sony.SDScanUtility
         /// アプリケーションデータフォルダのパスを取得
         /// </summary>
         /// <returns>アプリケーションデータフォルダのパス</returns>
-        public static string GettApplicationDataFolderPath()
+        public static string GetApplicationDataFolderPath()
         {
             // Gives the machine-wide application data root plus the company and application
             // folders; nothing is created here.

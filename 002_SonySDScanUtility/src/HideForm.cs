@@ -48,24 +48,24 @@ namespace Sony.SDScanUtility
         /// </summary>
         /// <param name="resource">Resource of the drive shown, or of NotInserted.</param>
         /// <param name="drive">Drive letter, '\0' when no drive is shown.</param>
-        public void UpdateTaskTaryIcon(MediaInformationResource resource, char drive)
+        public void UpdateTaskTrayIcon(MediaInformationResource resource, char drive)
         {
             // Called from the background threads; the icon belongs to the UI thread.
             if (this.InvokeRequired)
             {
-                this.Invoke(new Action<MediaInformationResource, char>(UpdateTaskTaryIcon), resource, drive);
+                this.Invoke(new Action<MediaInformationResource, char>(UpdateTaskTrayIcon), resource, drive);
                 return;
             }
 
             try
             {
-                TaskTrayIcon.Icon = resource.StausIcon;
+                TaskTrayIcon.Icon = resource.StatusIcon;
                 TaskTrayIcon.Text = MultilingualResource.MultilingualResource.ApplicationName + Environment.NewLine
                     + (drive == '\0' ? resource.StatusMessage : drive + ": " + resource.ModelName);
             }
             catch (Exception e)
             {
-                TraceLib.Error(TraceStringApplication.HideForm_UpdateTaskTaryIconCore_Exception);
+                TraceLib.Error(TraceStringApplication.HideForm_UpdateTaskTrayIconCore_Exception);
                 TraceLib.Error(e);
             }
         }

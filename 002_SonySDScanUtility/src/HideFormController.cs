@@ -50,7 +50,7 @@ namespace Sony.SDScanUtility
         /// Update Task-try icon.
         /// </summary>
         /// <param name="driveList">Drive information.</param>
-        public void UpdateTaskTaryIcon(System.Collections.Generic.Dictionary<char, MediaInformationResource> driveList)
+        public void UpdateTaskTrayIcon(System.Collections.Generic.Dictionary<char, MediaInformationResource> driveList)
         {
             // Updates are dropped silently until SetHideFormInstance has supplied a form.
             if (HideFormInstance != null)
@@ -64,14 +64,14 @@ namespace Sony.SDScanUtility
                     // When several drives share the lowest status, the first one in the
                     // dictionary's enumeration order is shown.
                     var target = driveList.FirstOrDefault(pair => pair.Value.LifeStatus <= min);
-                    HideFormInstance.UpdateTaskTaryIcon(target.Value, target.Key);
+                    HideFormInstance.UpdateTaskTrayIcon(target.Value, target.Key);
                 }
                 else
                 {
                     // With no drives, or a null list, the tray falls back to the NotInserted
                     // resource and passes '\0' as the drive letter.
                     MediaInformationResource resource = MediaInformationUtil.Instance.GetMediaInformationResource(LifeSpanStatus.NotInserted);
-                    HideFormInstance.UpdateTaskTaryIcon(resource, '\0');
+                    HideFormInstance.UpdateTaskTrayIcon(resource, '\0');
                 }
             }
         }

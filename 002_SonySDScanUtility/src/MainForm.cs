@@ -496,7 +496,7 @@ namespace Sony.SDScanUtility
             /// <summary>
             /// ドライブ番号（アルファベット）
             /// </summary>
-            public string DriveLettar { get; set; }
+            public string DriveLetter { get; set; }
 
             /// <summary>
             /// デフォルトコンストラクタ
@@ -505,16 +505,16 @@ namespace Sony.SDScanUtility
             {
                 // The default constructor leaves both properties empty rather than null.
                 this.Text = string.Empty;
-                this.DriveLettar = string.Empty;
+                this.DriveLetter = string.Empty;
             }
 
             /// <summary>
             /// コンストラクタ
             /// </summary>
-            public ComboBoxItem(string text, string driveLettar)
+            public ComboBoxItem(string text, string driveLetter)
             {
                 this.Text = text;
-                this.DriveLettar = driveLettar;
+                this.DriveLetter = driveLetter;
             }
 
             /// <summary>
@@ -522,7 +522,7 @@ namespace Sony.SDScanUtility
             /// </summary>
             public override string ToString()
             {
-                // A ComboBox shows each item's ToString, so only Text is displayed and DriveLettar
+                // A ComboBox shows each item's ToString, so only Text is displayed and DriveLetter
                 // stays hidden.
                 return this.Text;
             }

@@ -31,7 +31,7 @@ namespace Sony.SDScanUtility
         /// <summary>
         /// Image displayed Task tray.
         /// </summary>
-        public Icon StausIcon;
+        public Icon StatusIcon;
 
         /// <summary>
         /// State of SD-slot.
@@ -44,14 +44,14 @@ namespace Sony.SDScanUtility
         /// <param name="modelName">Model name.</param>
         /// <param name="statusMessage">Display message.</param>
         /// <param name="statusImage">Image displayed.</param>
-        /// <param name="stausIcon">Image displayed Task tray.</param>
+        /// <param name="statusIcon">Image displayed Task tray.</param>
         /// <param name="status">State of SD-slot</param>
-        public MediaInformationResource(string modelName, string statusMessage, Image statusImage, Icon stausIcon, LifeSpanStatus status)
+        public MediaInformationResource(string modelName, string statusMessage, Image statusImage, Icon statusIcon, LifeSpanStatus status)
         {
             this.ModelName = modelName;
             this.StatusMessage = statusMessage;
             this.StatusImage = statusImage;
-            this.StausIcon = stausIcon;
+            this.StatusIcon = statusIcon;
             this.LifeStatus = status;
         }
     }

@@ -123,7 +123,7 @@ namespace Sony.SDScanUtility
         #endregion [Method, Private, Cancel]
 
 
-        #region [Method, Public, GetMediaInformationResputce, OrignalEvemt]
+        #region [Method, Public, GetMediaInformationResource, OriginalEvent]
         /// <summary>
         ///     メディア情報リソース取得
         /// </summary>
@@ -133,7 +133,7 @@ namespace Sony.SDScanUtility
             var info = new MediaInformationResource(this.GetModelName()
                                                 , this.GetStatusMessage(status)
                                                 , this.GetStatusImage(status)
-                                                , this.GetStausIcon(status)
+                                                , this.GetStatusIcon(status)
                                                 , status);    //MediaInformationResource 
 
             return info;            
@@ -295,7 +295,7 @@ namespace Sony.SDScanUtility
         /// </summary>
         /// <param name="status"></param>
         /// <returns></returns>
-        public Icon GetStausIcon(LifeSpanStatus status)
+        public Icon GetStatusIcon(LifeSpanStatus status)
         {
             Icon icon = null;
 
@@ -458,7 +458,7 @@ namespace Sony.SDScanUtility
                         this.SetCancel();
                         MediaInformationResource info = this.GetMediaInformationResource(LifeSpanStatus.Cancel);
                         this.DriveList[drive[0]] = info;
-                        HideFormController.Instance.UpdateTaskTaryIcon(this.DriveList);
+                        HideFormController.Instance.UpdateTaskTrayIcon(this.DriveList);
                         MainFormController.Instance.UpdateMediaInformation(this.DriveList);
                         TraceLib.Error(TraceStringApplication.MediaCheck_ErrorMessage3);
                     }
@@ -518,14 +518,14 @@ namespace Sony.SDScanUtility
         {
             bool flag = false;
             //start up check
-            string statingMessage = MainResource.StartingSDScanUtility;
+            string startingMessage = MainResource.StartingSDScanUtility;
             // Starts at 1 and stops before StepMaxForServiceCheck, so it reports steps 1 to 12.
             // Each pass waits 5 s before asking the service, so the wait gives up after about 12 ×
             // 5 = 60 s.
             for (int i = 1; i < MediaInformationUtil.StepMaxForServiceCheck; i++)
             {
                 //Step message
-                this.ReportProgress(sender, i, statingMessage);
+                this.ReportProgress(sender, i, startingMessage);
 
                 //Wait
                 System.Threading.Thread.Sleep(ServiceStartupCheckInterval);
@@ -542,7 +542,7 @@ namespace Sony.SDScanUtility
             }
             // Always reports the last service step, whether the service came up or the wait timed
             // out, so drive steps begin from a full service segment.
-            this.ReportProgress(sender, MediaInformationUtil.StepMaxForServiceCheck, statingMessage);
+            this.ReportProgress(sender, MediaInformationUtil.StepMaxForServiceCheck, startingMessage);
             if (!flag)
             {
                 //例外投げるよ
@@ -726,7 +726,7 @@ namespace Sony.SDScanUtility
             }
             
             //情報更新
-            HideFormController.Instance.UpdateTaskTaryIcon(this.DriveList);
+            HideFormController.Instance.UpdateTaskTrayIcon(this.DriveList);
             MainFormController.Instance.UpdateMediaInformation(this.DriveList);
 
             //Step message
@@ -850,20 +850,20 @@ namespace Sony.SDScanUtility
         {
             // The timestamp is taken at construction. The copy constructor keeps the original time
             // instead of taking a new one.
-            this.CreatetionTime = DateTime.Now;
-            this.Drvie = drive;
+            this.CreationTime = DateTime.Now;
+            this.Drive = drive;
             this.Insert = insert;
         }
         public MessageData(MessageData message)
         {
-            this.CreatetionTime = message.CreatetionTime;
-            this.Drvie = message.Drvie;
+            this.CreationTime = message.CreationTime;
+            this.Drive = message.Drive;
             this.Insert = message.Insert;
         }
         #endregion [Constructor]
 
         #region [Public, Property]
-        public string Drvie
+        public string Drive
         {
             get;
             private set;
@@ -873,7 +873,7 @@ namespace Sony.SDScanUtility
             get;
             private set;
         }
-        public DateTime CreatetionTime
+        public DateTime CreationTime
         {
             get;
             private set;

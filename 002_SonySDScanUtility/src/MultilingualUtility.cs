@@ -80,7 +80,7 @@ namespace Sony.SDScanUtility
                     if (languages != null) {
                         TraceLib.Trace(string.Format(TraceStringApplication.MultilingualUtility_SystemPreferredUILanguages_Infomation, languages.Length));
                         foreach (string language in languages) {
-                            TraceLib.Trace(string.Format(TraceStringApplication.MultilingualUtility_SystemPreferredUILanguagess_Language, language));
+                            TraceLib.Trace(string.Format(TraceStringApplication.MultilingualUtility_SystemPreferredUILanguages_Language, language));
                             foreach (LanguageInformation info in LanguageInformations) {
                                 if (language == info.Tag2) {
                                     MainFormWidth = info.MainFormWidth;

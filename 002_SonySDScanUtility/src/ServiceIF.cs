@@ -100,10 +100,10 @@ namespace Sony.SDScanUtility
         /// <param name="drive">SDメモリカードドライブ（例：[D:]）</param>
         /// <param name="result">結果</param>
         /// <param name="waitSecParam">待ち時間[s]</param>
-        /// <param name="cancekCheck">キャンセル判定用Delegate</param>
-        /// <param name="cancelPram">cancekCheckに渡すパラメータ</param>
+        /// <param name="cancelCheck">キャンセル判定用Delegate</param>
+        /// <param name="cancelParam">cancelCheckに渡すパラメータ</param>
         /// <returns>処理の送信ステータス</returns>
-        public SendCmdStutus GetMediaInformation(String drive, MediaInformationData result, uint waitSecParam, Action<object> cancekCheck = null, object cancelPram = null)
+        public SendCmdStutus GetMediaInformation(String drive, MediaInformationData result, uint waitSecParam, Action<object> cancelCheck = null, object cancelParam = null)
         {
             // The command number encodes the drive, and the result is written into the caller's
             // result object.
@@ -116,15 +116,15 @@ namespace Sony.SDScanUtility
                 null,                     // Write完了処理デリゲートパラメータ
                 CmdResultForDriveCheck,	// 結果受信後の処理デリゲート
                 result,						// 結果受信後の処理デリゲートパラメータ
-                cancekCheck,
-                cancelPram);
+                cancelCheck,
+                cancelParam);
         }
 
         /// <summary>
         /// Same as GetMediaInformation, but sends the NVMe command type and decodes the NVMe
         /// layout.
         /// </summary>
-        public SendCmdStutus GetNVMeInformation(String drive, MediaInformationData result, uint waitSecParam, Action<object> cancekCheck = null, object cancelPram = null)
+        public SendCmdStutus GetNVMeInformation(String drive, MediaInformationData result, uint waitSecParam, Action<object> cancelCheck = null, object cancelParam = null)
         {
             return SendCmdCore(
                 CnvDriveNumber(drive),      // コマンドNo
@@ -135,8 +135,8 @@ namespace Sony.SDScanUtility
                 null,                     // Write完了処理デリゲートパラメータ
                 CmdResultForNvme,	// 結果受信後の処理デリゲート
                 result,						// 結果受信後の処理デリゲートパラメータ
-                cancekCheck,
-                cancelPram);
+                cancelCheck,
+                cancelParam);
         }
 
         /// <summary>
@@ -145,10 +145,10 @@ namespace Sony.SDScanUtility
         /// <param name="drive"></param>
         /// <param name="result"></param>
         /// <param name="waitSecParam"></param>
-        /// <param name="cancekCheck"></param>
-        /// <param name="cancelPram"></param>
+        /// <param name="cancelCheck"></param>
+        /// <param name="cancelParam"></param>
         /// <returns></returns>
-        public SendCmdStutus GetScsiInquiry(String drive, MediaInformationData result, uint waitSecParam, Action<object> cancekCheck = null, object cancelPram = null)
+        public SendCmdStutus GetScsiInquiry(String drive, MediaInformationData result, uint waitSecParam, Action<object> cancelCheck = null, object cancelParam = null)
         {
             return SendCmdCore(
                 CnvDriveNumber(drive),      // コマンドNo
@@ -159,8 +159,8 @@ namespace Sony.SDScanUtility
                 null,                     // Write完了処理デリゲートパラメータ
                 CmdResultForScsiInquiry,	// 結果受信後の処理デリゲート
                 result,						// 結果受信後の処理デリゲートパラメータ
-                cancekCheck,
-                cancelPram);
+                cancelCheck,
+                cancelParam);
         }
 
         /// <summary>コマンドNo:ドライブチェック時のドライブレター表記[A:]～[Z:]を−1した値を返す</summary>

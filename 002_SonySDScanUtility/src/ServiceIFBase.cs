@@ -163,7 +163,7 @@ namespace Sony.SDScanUtility
             return ret;
         }
 
-        protected SendCmdStutus SendCmdCore(int iCmdNo, uint waitSec, Func<object, byte[]> f1, object o1, Func<object, byte[]> f2, object o2, Action<byte[], byte[], byte[], object> a1, object o3, Action<object> cancekCheck = null, object cancelPram = null)
+        protected SendCmdStutus SendCmdCore(int iCmdNo, uint waitSec, Func<object, byte[]> f1, object o1, Func<object, byte[]> f2, object o2, Action<byte[], byte[], byte[], object> a1, object o3, Action<object> cancelCheck = null, object cancelParam = null)
         {
             SendCmdStutus stats = SendCmdStutus.SendError;
 
@@ -187,7 +187,7 @@ namespace Sony.SDScanUtility
 
                     this.SDScanUtilityServiceController.ExecuteCommand(iCmdNo);
 
-                    stats = this.WaitCommandEnd(waitSec, cancekCheck, cancelPram);
+                    stats = this.WaitCommandEnd(waitSec, cancelCheck, cancelParam);
 
                     if (stats == SendCmdStutus.OK)
                     {
@@ -278,7 +278,7 @@ namespace Sony.SDScanUtility
             }
         }
 
-        protected SendCmdStutus WaitCommandEnd(uint waitSecParam, Action<object> cancekCheck = null, object cancelPram = null)
+        protected SendCmdStutus WaitCommandEnd(uint waitSecParam, Action<object> cancelCheck = null, object cancelParam = null)
         {
             SendCmdStutus stats = SendCmdStutus.Unknown;
 
@@ -290,9 +290,9 @@ namespace Sony.SDScanUtility
 
                 do
                 {
-                    if (cancekCheck != null)
+                    if (cancelCheck != null)
                     {
-                        cancekCheck(cancelPram);
+                        cancelCheck(cancelParam);
                     }
 
                     System.Threading.Thread.Sleep(PollingInterval);

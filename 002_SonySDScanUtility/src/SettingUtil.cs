@@ -45,7 +45,7 @@ namespace Sony.SDScanUtility
                 ret = SettingUtil.Create();
                 if (ret)
                 {
-                    SettingUtil.CurrentSetting = SettingUtil.LaodSettings();
+                    SettingUtil.CurrentSetting = SettingUtil.LoadSettings();
 
                     if (SettingUtil.CurrentSetting != null)
                     {
@@ -55,7 +55,7 @@ namespace Sony.SDScanUtility
             }
             else
             {
-                SettingUtil.CurrentSetting = SettingUtil.LaodSettings();
+                SettingUtil.CurrentSetting = SettingUtil.LoadSettings();
 
                 if (SettingUtil.CurrentSetting != null)
                 {
@@ -97,7 +97,7 @@ namespace Sony.SDScanUtility
         /// <summary>
         /// 設定ファイルから値を取得します。
         /// </summary>
-        private static SettingInfo LaodSettings()
+        private static SettingInfo LoadSettings()
 	    {
 		    SettingInfo info = null;
 
@@ -113,7 +113,7 @@ namespace Sony.SDScanUtility
 		    }
 		    catch(Exception ex)
 		    {
-                TraceLib.Error(TraceStringApplication.SettingUtil_LaodSettings_Exception);
+                TraceLib.Error(TraceStringApplication.SettingUtil_LoadSettings_Exception);
                 TraceLib.Error(ex);
 			    info = null;
 		    }

@@ -52,7 +52,7 @@ namespace Sony.SDScanUtility
         // file定義
 
         // ファイル名 前半
-        const string OutputFileNamePRefix = "MediaScanUtility_";
+        const string OutputFileNamePrefix = "MediaScanUtility_";
         // ファイル名 後半 拡張子
         const string OutputFileNameExtension1 = ".txt";
         /// <summary>
@@ -102,16 +102,16 @@ namespace Sony.SDScanUtility
                         string OutputDirectory = System.IO.Path.Combine(TraceLibConfing.OutputDirectory, TraceLibConfing.DebugLogDirectory);
                         // The backup has to run before the listener opens the file; afterwards the
                         // open file could not be replaced.
-                        string fileNameStr = OutputDirectory + System.IO.Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension1;
-                        string bkupfileNameStr = OutputDirectory + System.IO.Path.DirectorySeparatorChar + OutputFileNamePRefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension2;
+                        string fileNameStr = OutputDirectory + System.IO.Path.DirectorySeparatorChar + OutputFileNamePrefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension1;
+                        string bkupfileNameStr = OutputDirectory + System.IO.Path.DirectorySeparatorChar + OutputFileNamePrefix + TraceLibConfing.OutputFileNameSuffix + OutputFileNameExtension2;
                         FileBackup(fileNameStr, bkupfileNameStr);
 
                         // アウトプット
                         // The directory is created before the listener is built so that the file
                         // can be opened on first use.
                         CreateDirectory(OutputDirectory);
-                        TextWriterTraceListener series = new TextWriterTraceListener(fileNameStr);
-                        System.Diagnostics.Trace.Listeners.Add(series);
+                        TextWriterTraceListener listener = new TextWriterTraceListener(fileNameStr);
+                        System.Diagnostics.Trace.Listeners.Add(listener);
                     }
                     // Each line is flushed at once, so a crash still leaves the log complete up to
                     // that point.
@@ -216,13 +216,13 @@ namespace Sony.SDScanUtility
             try
             {
                 // Trace marker: file output with Info, Trace, Warn and Error, which is 0x10011111.
-                string TraceFile = Path.Combine(CommonPath.GettApplicationDataFolderPath(), TraceFileName);
+                string TraceFile = Path.Combine(CommonPath.GetApplicationDataFolderPath(), TraceFileName);
                 if (File.Exists(TraceFile))
                 {
                     LogMode |= (LogModeFile | LogModeInfo0 | LogModeTrace0 | LogModeWarn0 | LogModeError0);
                 }
                 // Debug marker: the same bits plus Debug, which is 0x10111111.
-                string DebugFile = Path.Combine(CommonPath.GettApplicationDataFolderPath(), DebugFileName);
+                string DebugFile = Path.Combine(CommonPath.GetApplicationDataFolderPath(), DebugFileName);
                 if (File.Exists(DebugFile))
                 {
                     LogMode |= (LogModeFile | LogModeInfo0 | LogModeTrace0 | LogModeWarn0 | LogModeError0 | LogModeDebug0);

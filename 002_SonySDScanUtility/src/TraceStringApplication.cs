@@ -190,7 +190,7 @@ namespace Sony.SDScanUtility
         /// <summary>
         /// 言語のログ情報
         /// </summary>
-        public const string MultilingualUtility_SystemPreferredUILanguagess_Language = "  - {0}";
+        public const string MultilingualUtility_SystemPreferredUILanguages_Language = "  - {0}";
 
         /// <summary>
         /// 管理者の言語設定取得時のエラー1
@@ -341,7 +341,7 @@ namespace Sony.SDScanUtility
         /// <summary>
         /// 設定ファイル読み込み時に例外発生
         /// </summary>
-        public const string SettingUtil_LaodSettings_Exception = "Exception occurred while loading configuration file.";
+        public const string SettingUtil_LoadSettings_Exception = "Exception occurred while loading configuration file.";
 
         /// <summary>
         /// 設定ファイル保存時に例外発生
@@ -383,7 +383,7 @@ namespace Sony.SDScanUtility
         /// <summary>
         /// タスクトレイアイコン更新エラー
         /// </summary>
-        public const string HideForm_UpdateTaskTaryIconCore_Exception =  "[Hide]Exception occurred in icon update.";
+        public const string HideForm_UpdateTaskTrayIconCore_Exception =  "[Hide]Exception occurred in icon update.";
 
         /// <summary>
         /// タスクトレイアイコンクリックエラー

@@ -56,11 +56,11 @@ namespace Sony.SDScanUtility
         /// <summary>
         /// 最新版リリース日
         /// </summary>
-        public String RelaseDate { get; set; }
+        public String ReleaseDate { get; set; }
         /// <summary>
         /// ダウンロードURI
         /// </summary>
-        public String DwonloadURI { get; set; }
+        public String DownloadURI { get; set; }
         #endregion
 
         public UpdateInformation()
@@ -74,8 +74,8 @@ namespace Sony.SDScanUtility
             this.FormatVersion = xml.Version;
             this.LastUpdate = xml.LastUpdate;
             this.ApplicationVersion = XMLUtility.VersionSplit(xml.AppInfo.Ver.Value, 0);
-            this.RelaseDate = xml.AppInfo.Ver.ReleaseDate;
-            this.DwonloadURI = xml.Distributions.Distribution2.URI;
+            this.ReleaseDate = xml.AppInfo.Ver.ReleaseDate;
+            this.DownloadURI = xml.Distributions.Distribution2.URI;
         }
     }
     #endregion
@@ -576,7 +576,7 @@ MultilingualResource.MultilingualResource.ApplicationName, MessageBoxButtons.Yes
                                                             == DialogResult.Yes)
                         {
                             TraceLib.Trace("Manual update complete and open url.");
-                            OpenURI(info.DwonloadURI);
+                            OpenURI(info.DownloadURI);
                         }
                         else
                         {
@@ -597,7 +597,7 @@ MultilingualResource.MultilingualResource.ManualUpdate_NotFound,
             catch (DownloadException dwe)
             {
                 TraceLib.Error(dwe);
-                this.MaunalUpdateErrorMessage(dwe, e!);
+                this.ManualUpdateErrorMessage(dwe, e!);
             }
             catch (OperationCanceledException oce)
             {
@@ -616,7 +616,7 @@ MultilingualResource.MultilingualResource.ManualUpdate_NotFound,
             catch (Exception ex)
             {
                 TraceLib.Error(ex);
-                this.MaunalUpdateErrorMessage(ex, e!);
+                this.ManualUpdateErrorMessage(ex, e!);
             }
             finally
             {
@@ -741,7 +741,7 @@ MultilingualResource.MultilingualResource.ManualUpdate_NotFound,
                 {
                     this.AUCRForm = new AutoUpdateCheckResultForm();
                     this.AUCRForm!.StartPosition = FormStartPosition.CenterScreen;
-                    this.AUCRForm.ShowModeless(this.OwnerForAuto, info.DwonloadURI);
+                    this.AUCRForm.ShowModeless(this.OwnerForAuto, info.DownloadURI);
                 }
             }
         }
@@ -863,7 +863,7 @@ MultilingualResource.MultilingualResource.ManualUpdate_NotFound,
         /// <summary>
         /// 手動チェックダイアログに通知
         /// </summary>
-        private void MaunalUpdateErrorMessage(Exception ex, DoWorkEventArgs e)
+        private void ManualUpdateErrorMessage(Exception ex, DoWorkEventArgs e)
         {
             {
                 if (((ManualUpdateParam)e.Argument).Owner != null) ((Form)((ManualUpdateParam)e.Argument).Owner).Invoke(new MethodInvoker(delegate

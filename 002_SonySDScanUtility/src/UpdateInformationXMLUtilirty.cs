@@ -27,7 +27,7 @@ namespace Sony.SDScanUtility
         /// </summary>
         /// <param name="filename">更新情報ファイル名</param>
         /// <returns>更新情報XMLデータ</returns>
-        public static UpdateInformationXML GetXMLFormFile(string filename)
+        public static UpdateInformationXML GetXMLFromFile(string filename)
         {
             // Any failure, including a missing file or bad XML, yields null rather than an
             // exception, so callers must test the result.

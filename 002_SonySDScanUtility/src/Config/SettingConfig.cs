@@ -30,7 +30,7 @@ namespace Sony.SDScanUtility.Config
         public static string GetSettingFilePath()
         {
             // Example: a profile folder ending in "alex" gives "<app data folder>\alex.xml".
-            return string.Format("{0}{1}{2}", CommonPath.GettApplicationDataFolderPath(), System.IO.Path.DirectorySeparatorChar, GetSettingFileName());
+            return string.Format("{0}{1}{2}", CommonPath.GetApplicationDataFolderPath(), System.IO.Path.DirectorySeparatorChar, GetSettingFileName());
         }
     }
 }

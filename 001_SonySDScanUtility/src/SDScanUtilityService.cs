@@ -14,14 +14,14 @@ namespace Sony.SDScanUtility
     {
         private struct CommandType
         {
-            public Type t;
-            public CustumCommandBase o;
-            public bool r;
-            public CommandType(Type p1, CustumCommandBase p2, bool p3)
+            public Type commandType;
+            public CustumCommandBase commandObject;
+            public bool reuse;
+            public CommandType(Type commandType, CustumCommandBase commandObject, bool reuse)
             {
-                t = p1;
-                o = p2;
-                r = p3;
+                this.commandType = commandType;
+                this.commandObject = commandObject;
+                this.reuse = reuse;
             }
         }
 
@@ -29,10 +29,10 @@ namespace Sony.SDScanUtility
         {
             public int commandNo;
             public CustumCommandBase commandObject;
-            public WorkerThreadParam(int p1, CustumCommandBase p2)
+            public WorkerThreadParam(int commandNo, CustumCommandBase commandObject)
             {
-                commandNo = p1;
-                commandObject = p2;
+                this.commandNo = commandNo;
+                this.commandObject = commandObject;
             }
         }
 
@@ -128,20 +128,20 @@ namespace Sony.SDScanUtility
                 {
                     ref CommandType cmd = ref CommandTypeList[i];
 
-                    if (cmd.o == null || cmd.r == false)
+                    if (cmd.commandObject == null || cmd.reuse == false)
                     {
-                        cmd.o = (CustumCommandBase)Activator.CreateInstance(cmd.t, (object)MMFLib.MMFDataList);
+                        cmd.commandObject = (CustumCommandBase)Activator.CreateInstance(cmd.commandType, (object)MMFLib.MMFDataList);
                     }
 
-                    targetInstance = cmd.o;
-                    flg = cmd.o.IsSupport(command);
+                    targetInstance = cmd.commandObject;
+                    flg = cmd.commandObject.IsSupport(command);
                     if (flg)
                     {
                         if (targetInstance != null)
                         {
                             targetInstance.StopRequest = false;
                         }
-                        cmd.o = targetInstance;
+                        cmd.commandObject = targetInstance;
                         break;
                     }
                 }
@@ -186,9 +186,9 @@ namespace Sony.SDScanUtility
                 ForcedStop();
                 foreach(CommandType cmd in CommandTypeList)
                 {
-                    if (cmd.o != null)
+                    if (cmd.commandObject != null)
                     {
-                        cmd.o.Dispose();
+                        cmd.commandObject.Dispose();
                     }
                 }
             }

@@ -295,27 +295,27 @@ namespace Sony.SDScanUtility
         private void SetMenuItem()
         {
 			// ファイル
-            ToolStripMenuItem menuItem = new ToolStripMenuItem();
-            menuItem.Text = MultilingualResource.MultilingualResource.Menu_File;
+            ToolStripMenuItem fileMenuItem = new ToolStripMenuItem();
+            fileMenuItem.Text = MultilingualResource.MultilingualResource.Menu_File;
             // Top-level menus appear in the order they are added: File, Settings, Update, Help.
-            this.MainMenuStrip.Items.Add(menuItem);
-            ToolStripMenuItem eventMenuItem = new ToolStripMenuItem();
-            eventMenuItem.Text = MultilingualResource.MultilingualResource.Menu_Exit;
-            eventMenuItem.Click += new EventHandler(this.exitMenuItem_Click);
-            menuItem.DropDownItems.Add(eventMenuItem);
+            this.MainMenuStrip.Items.Add(fileMenuItem);
+            ToolStripMenuItem exitMenuItem = new ToolStripMenuItem();
+            exitMenuItem.Text = MultilingualResource.MultilingualResource.Menu_Exit;
+            exitMenuItem.Click += new EventHandler(this.exitMenuItem_Click);
+            fileMenuItem.DropDownItems.Add(exitMenuItem);
 
             // オプション
-            ToolStripMenuItem eventMenuItem2 = new ToolStripMenuItem();
-            eventMenuItem2.Text = MultilingualResource.MultilingualResource.Menu_Settings;
-            this.MainMenuStrip.Items.Add(eventMenuItem2);
-            ToolStripMenuItem item1 = new ToolStripMenuItem();
-            item1.Text = MultilingualResource.MultilingualResource.Main_AutoPopup;
+            ToolStripMenuItem settingsMenuItem = new ToolStripMenuItem();
+            settingsMenuItem.Text = MultilingualResource.MultilingualResource.Menu_Settings;
+            this.MainMenuStrip.Items.Add(settingsMenuItem);
+            ToolStripMenuItem autoPopupMenuItem = new ToolStripMenuItem();
+            autoPopupMenuItem.Text = MultilingualResource.MultilingualResource.Main_AutoPopup;
             // The initial check comes from the saved setting; setting Checked in code does not
             // raise Click, so nothing is saved here.
-            item1.Checked = SettingUtil.CurrentSetting.User.Popup;
-            item1.CheckOnClick = true;
-            item1.Click += new EventHandler(this.autonotificationMenuItem_Click);
-            eventMenuItem2.DropDownItems.Add(item1);
+            autoPopupMenuItem.Checked = SettingUtil.CurrentSetting.User.Popup;
+            autoPopupMenuItem.CheckOnClick = true;
+            autoPopupMenuItem.Click += new EventHandler(this.autonotificationMenuItem_Click);
+            settingsMenuItem.DropDownItems.Add(autoPopupMenuItem);
 
             // アップデート
             ToolStripMenuItem updateMenuItem = new ToolStripMenuItem();

@@ -254,7 +254,7 @@ namespace Sony.SDScanUtility
         private string GetStatusMessage(LifeSpanStatus status)
         {
             // A status missing from this map gives a null message.
-            Dictionary<LifeSpanStatus, string> d0 = new Dictionary<LifeSpanStatus, string>()
+            Dictionary<LifeSpanStatus, string> messages = new Dictionary<LifeSpanStatus, string>()
             {
                 {LifeSpanStatus.Normal,         MainResource.Main_StatusNomal},
                 {LifeSpanStatus.Warning,        MainResource.Main_StatusWarning},
@@ -265,7 +265,7 @@ namespace Sony.SDScanUtility
             };
 
             String message;
-            d0.TryGetValue(status, out message);
+            messages.TryGetValue(status, out message);
             return message;
         }
         /// <summary>
@@ -275,7 +275,7 @@ namespace Sony.SDScanUtility
         /// <returns></returns>
         private Image GetStatusImage(LifeSpanStatus status)
         {
-            Dictionary<LifeSpanStatus, Image> d0 = new Dictionary<LifeSpanStatus, Image>()
+            Dictionary<LifeSpanStatus, Image> images = new Dictionary<LifeSpanStatus, Image>()
             {
                 {LifeSpanStatus.Normal,         Resources.Image_Normal},
                 {LifeSpanStatus.Warning,        Resources.Image_Warning},
@@ -286,7 +286,7 @@ namespace Sony.SDScanUtility
             };
 
             Image image;
-            d0.TryGetValue(status, out image);
+            images.TryGetValue(status, out image);
             return image;
         }
 
@@ -791,14 +791,14 @@ namespace Sony.SDScanUtility
             {
                 // Asks whether any checked drive ended Normal or Warning. For an empty drive name,
                 // FirstOrDefault gives '\0', which matches no entry.
-                bool drive = ((DriveCheckArgument)arg).Drives.Any(drive0 =>
+                bool normalOrWarning = ((DriveCheckArgument)arg).Drives.Any(driveName =>
                 {
                     MediaInformationResource resource;
-                    return DriveList.TryGetValue(drive0.FirstOrDefault(), out resource)
+                    return DriveList.TryGetValue(driveName.FirstOrDefault(), out resource)
                            && (resource.LifeStatus == LifeSpanStatus.Normal || resource.LifeStatus == LifeSpanStatus.Warning);
                 });
                 // アラートなどの場合、バルーン表示やメイン画面表示
-                if (SettingUtil.CurrentSetting.User.Popup && drive || HiddenForm.RequestShow)
+                if (SettingUtil.CurrentSetting.User.Popup && normalOrWarning || HiddenForm.RequestShow)
                 {
                     MainFormController.Instance.ShowMainForm();              //自画面表示
                 }

@@ -70,9 +70,9 @@ namespace Sony.SDScanUtility
         private struct DriveCheckCommandParam1
         {
             public String Drive;
-            public DriveCheckCommandParam1( String p1 )
+            public DriveCheckCommandParam1( String drive )
             {
-                Drive = p1;
+                Drive = drive;
             }
         };
 

@@ -163,7 +163,7 @@ namespace Sony.SDScanUtility
             return ret;
         }
 
-        protected SendCmdStutus SendCmdCore(int iCmdNo, uint waitSec, Func<object, byte[]> f1, object o1, Func<object, byte[]> f2, object o2, Action<byte[], byte[], byte[], object> a1, object o3, Action<object> cancelCheck = null, object cancelParam = null)
+        protected SendCmdStutus SendCmdCore(int iCmdNo, uint waitSec, Func<object, byte[]> createData1, object param1, Func<object, byte[]> createData2, object param2, Action<byte[], byte[], byte[], object> resultAction, object resultParam, Action<object> cancelCheck = null, object cancelParam = null)
         {
             SendCmdStutus stats = SendCmdStutus.SendError;
 
@@ -173,15 +173,15 @@ namespace Sony.SDScanUtility
                 {
                     this.ResetMappedFile();
 
-                    if (f1 != null)
+                    if (createData1 != null)
                     {
-                        var buf = f1(o1);
+                        var buf = createData1(param1);
                         this.MMVAccessor1.WriteArray(0, buf, 0, buf.Length);
                     }
 
-                    if (f2 != null)
+                    if (createData2 != null)
                     {
-                        var buf = f2(o2);
+                        var buf = createData2(param2);
                         this.MMVAccessor2.WriteArray(0, buf, 0, buf.Length);
                     }
 
@@ -191,8 +191,8 @@ namespace Sony.SDScanUtility
 
                     if (stats == SendCmdStutus.OK)
                     {
-                        if (a1 != null)
-                            stats = this.SendCmdAfter(a1, o3);
+                        if (resultAction != null)
+                            stats = this.SendCmdAfter(resultAction, resultParam);
                     }
                 }
                 else
@@ -334,7 +334,7 @@ namespace Sony.SDScanUtility
 
         protected delegate void ResultAction(byte[] d1, byte[] d2, out object o1);
 
-        protected SendCmdStutus SendCmdAfter(Action<byte[], byte[], byte[], object> a1, object o3)
+        protected SendCmdStutus SendCmdAfter(Action<byte[], byte[], byte[], object> resultAction, object resultParam)
         {
             SendCmdStutus stats = SendCmdStutus.MemError;
 
@@ -348,7 +348,7 @@ namespace Sony.SDScanUtility
                     this.ReadMappedFile(4, MemoryMappedFileConfig.DataArea4Size, buf2) &&
                     this.ReadMappedFile(5, MemoryMappedFileConfig.DataArea5Size, buf3))
                 {
-                    a1(buf1, buf2, buf3, o3);
+                    resultAction(buf1, buf2, buf3, resultParam);
                     stats = SendCmdStutus.OK;
                 }
             }
@@ -404,10 +404,10 @@ namespace Sony.SDScanUtility
         private TestResultAction func = null;
 
         [Obsolete("Function for testing is called.")]
-        public int TestSendCmdCore(int iCmdNo, uint waitSec, Func<object, byte[]> f1, object o1, Func<object, byte[]> f2, object o2, TestResultAction a1, object o3)
+        public int TestSendCmdCore(int iCmdNo, uint waitSec, Func<object, byte[]> createData1, object param1, Func<object, byte[]> createData2, object param2, TestResultAction resultAction, object resultParam)
         {
-            this.func = a1;
-            return (int)this.SendCmdCore(iCmdNo, waitSec, f1, o1, f2, o2, this.TestResultActionFunc, o3);
+            this.func = resultAction;
+            return (int)this.SendCmdCore(iCmdNo, waitSec, createData1, param1, createData2, param2, this.TestResultActionFunc, resultParam);
         }
     };
 }

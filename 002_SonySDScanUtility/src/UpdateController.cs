@@ -179,9 +179,8 @@ namespace Sony.SDScanUtility
             try
             {
                 this.OwnerForAuto = owner;
-                Func<bool> func = this.AutoUpdate;
                 // AutoUpdate runs on each UpdateTimer tick with the configured interval.
-                this.UpdateTimerObj.Start(func, SettingUtil.CurrentSetting.Update.Interval);
+                this.UpdateTimerObj.Start(this.AutoUpdate, SettingUtil.CurrentSetting.Update.Interval);
             }
             catch (Exception ex)
             {
